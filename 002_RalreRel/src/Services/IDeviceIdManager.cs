@@ -1,0 +1,10 @@
+namespace RalreRel.Services
+{
+    interface IDeviceIdManager
+    {
+        /// <summary>
+        /// Returns an id for this device.
+        /// </summary>
+        string GetUniqueId();
+    }
+}

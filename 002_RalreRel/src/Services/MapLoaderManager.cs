@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using RalreRel.Data;
+using RalreRel.Helpers;
+using RalreRel.Helpers.GpxSerialization;
+using RalreRel.WebRequest;
+using Geo.Gps;
+using Geo.Gps.Serialization;
+using Mapsui.Geometries;
+using CallaDex;
+using RalreRel.Services.Internal;
+using RalreRel.Models;
+
+namespace RalreRel.Services
+{
+    /// <summary>
+    /// Loads a GPX file as a Mapsui LineString and caches the result of the last request.
+    /// </summary>
+    public class MapLoaderManager
+    {
+        private string LastRequest { get; set; }
+        private (HttpStatusCode, LineString) LastRequestResult { get; set; }
+
+        public MapLoaderManager()
+        {
+            LastRequest = string.Empty;
+            LastRequestResult = (HttpStatusCode.OK, null);
+        }
+
+        /// <summary>
+        /// Tries GPX 1.0 first and then GPX 1.1. The result is UnsupportedMediaType when the file
+        /// was read but neither serializer accepts it.
+        /// </summary>
+        public static (HttpStatusCode, GpsData) ParseGpxDataFromFile(Uri parFileName)
+        {
+            Gpx10Serializer tmpGxp10Serializer = new Gpx10Serializer();
+            Gpx11Serializer tmpGxp11Serializer = new Gpx11Serializer();
+            GpsData tmpDatas = null;
+            HttpStatusCode tmpStatusCode = FileHelper.GetFileContent(parFileName, out string tmpFileContent);
+            if(HttpStatusCodeHelper.IsSuccessStatusCode(tmpStatusCode))
+            {
+                // The content is kept as bytes so that each serializer can get a fresh stream
+                // positioned at the start.
+                byte[] bytes = Encoding.UTF8.GetBytes(tmpFileContent);
+                MemoryStream tmpMemStream = new MemoryStream(bytes);
+                StreamWrapper tmpStreamWrapper = new StreamWrapper(tmpMemStream);
+                tmpStatusCode = HttpStatusCode.UnsupportedMediaType;
+                try
+                {
+                    if(tmpGxp10Serializer.CanDeSerialize(tmpStreamWrapper))
+                    {
+                        tmpDatas = tmpGxp10Serializer.DeSerialize(tmpStreamWrapper);
+                        if (tmpDatas != null)
+                            tmpStatusCode = HttpStatusCode.OK;
+                    }
+                }
+                catch(Exception ex)
+                {
+                    System.Console.WriteLine("Failed to parse gpx file {0} using Gpx10Serializer, error is {1}", parFileName, ex.Message);
+                    tmpDatas = null;
+                }
+
+                if(tmpDatas == null)
+                {
+                    try
+                    {
+                        // A new stream is needed because the 1.0 attempt may already have consumed
+                        // or moved the first one.
+                        tmpMemStream = new MemoryStream(bytes);
+                        tmpStreamWrapper = new StreamWrapper(tmpMemStream);
+                        if(tmpGxp11Serializer.CanDeSerialize(tmpStreamWrapper))
+                        {
+                            tmpDatas = tmpGxp11Serializer.DeSerialize(tmpStreamWrapper);
+                            if (tmpDatas != null)
+                                tmpStatusCode = HttpStatusCode.OK;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Console.WriteLine("Failed to parse gpx file {0} using Gpx11Serializer, error is {1}", parFileName, ex.Message);
+                        tmpDatas = null;
+                    }
+                }
+            }
+            
+            return (tmpStatusCode, tmpDatas);
+        }
+
+        /// <summary>
+        /// Runs off the UI thread. An unparseable path gives UnsupportedMediaType and a missing
+        /// file gives the status from FileHelper.
+        /// </summary>
+        private (HttpStatusCode, LineString) InternalLoadMap(string parFileName)
+        {
+            GpsData tmpDatas = null;
+            LineString tmpLines = null;
+            HttpStatusCode tmpStatusCode = HttpStatusCode.NotFound;
+
+            Uri tmpUri = null;
+            try
+            {
+                tmpUri = new Uri(parFileName);
+            }
+            catch(Exception ex)
+            {
+                System.Console.WriteLine("Failed to create uri from filename {0}, error is {1}", parFileName, ex.Message);
+                tmpStatusCode = HttpStatusCode.UnsupportedMediaType;
+            }
+
+            if(tmpUri != null)
+            {
+                (tmpStatusCode, tmpDatas) = ParseGpxDataFromFile(tmpUri);
+            }
+
+            if(tmpDatas != null)
+            {
+                tmpLines = new LineString();
+                // Only the first segment of the first track becomes the line. Later tracks and
+                // segments are ignored.
+                List<Fix> tmpPoints = tmpDatas.Tracks[0].Segments[0].Fixes;
+                foreach(var oneFix in tmpPoints)
+                {
+                    // Mapsui points are (x, y), so longitude comes before latitude.
+                    tmpLines.Vertices.Add(new Point(oneFix.Coordinate.Longitude, oneFix.Coordinate.Latitude));
+                }
+            }
+
+            return (tmpStatusCode, tmpLines);
+        }
+
+        public async Task<(HttpStatusCode StatusCode, LineString ElemList)> LoadMap(string parMapFileName)
+        {
+            // Repeating the last file name returns the cached result, unless that result was a
+            // timeout. Timeouts are retried so a transient failure is not kept.
+            if(parMapFileName == LastRequest && LastRequestResult.Item1 != HttpStatusCode.GatewayTimeout && LastRequestResult.Item1 != HttpStatusCode.RequestTimeout)
+            {
+                return LastRequestResult;
+            }
+
+            // An empty name is rejected without touching the cache.
+            if(parMapFileName.Length == 0)
+            {
+                var tmpErrorReturn = (HttpStatusCode.BadRequest, (LineString)null);
+                return tmpErrorReturn;
+            }
+
+            var tmpResult = await Task.Run(() => 
+            {
+                return InternalLoadMap(parMapFileName);
+            });
+            LastRequest = parMapFileName;
+            LastRequestResult = tmpResult;
+
+            return tmpResult;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using RalreRel.WebRequest;
+using Newtonsoft.Json.Linq;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Mapsui;
+using Mapsui.Geometries;
+
+namespace RalreRel.Views
+{
+	public static class AccountPropertiesValidation
+	{
+        // Check on nickname
+        public static bool IsNicknameValid(string parNickname)
+        {
+            // Accepts 2 to 50 characters inclusive. A null nickname throws.
+            return ((parNickname.Length >= 2) && (parNickname.Length <= 50));
+
+        }
+    } 
+}

@@ -1,0 +1,10 @@
+namespace RalreRel.Views
+{
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class PreferencesPage : ContentPage
+    {
+    }
+}
