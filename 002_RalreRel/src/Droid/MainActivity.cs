@@ -1,11 +1,6 @@
 using System;
 
-using CallaDex.Messages;
-using CallaDex.Messages.IO;
-using CallaDex.Algorithms;
-using CallaDex.Algorithms.JsonConverters;
 
-using RalreRel.Objects;
 using RalreRel.Services;
 using RalreRel.Services.Notifications;
 
@@ -49,7 +44,7 @@ namespace RalreRel.Droid
 			Forms.Init(this, bundle);
 
 			MainApp = new App();
-            Services.Notifications.Services.Repository.RequestLoadNotifications();
+            global::RalreRel.Services.Notifications.Services.Repository.RequestLoadNotifications();
 			LoadApplication(MainApp);
 
 

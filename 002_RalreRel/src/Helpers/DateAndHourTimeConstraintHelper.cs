@@ -1,5 +1,4 @@
 using System;
-using CallaDex.Models;
 
 namespace RalreRel.Helpers
 {

@@ -15,7 +15,7 @@ namespace RalreRel.Helpers
 
             try
             {
-                using (WebResponse response = WebRequest.Create(uri).GetResponse())
+                using (WebResponse response = System.Net.WebRequest.Create(uri).GetResponse())
                 {
                     using (Stream stream = response.GetResponseStream())
                     {

@@ -3,17 +3,17 @@ using System.Net;
 
 namespace RalreRel.Helpers
 {
-    public class HttpStatusCodeHelper
+    public static class HttpStatusCodeHelper
     {
         public const HttpStatusCode HttpStatusCodeTooManyRequest = (HttpStatusCode)429;
 
-        public static bool IsSuccessStatusCode(HttpStatusCode parCode)
+        public static bool IsSuccessStatusCode(this HttpStatusCode parCode)
         {
             // Any 2xx status counts as success.
             return (int)parCode >= (int)HttpStatusCode.OK
                 && (int)parCode <= 299;
         }
-        public static bool IsUploadFileSuccess(HttpStatusCode parCode)
+        public static bool IsUploadFileSuccess(this HttpStatusCode parCode)
         {
             // Only 206, 205 and 204 count as failure here; every other code, including errors,
             // passes.
@@ -23,7 +23,7 @@ namespace RalreRel.Helpers
 
         }
 
-        public static string TranslateHttpResultCode(HttpStatusCode parCode)
+        public static string TranslateHttpResultCode(this HttpStatusCode parCode)
         {
             // Success statuses give an empty message.
             if (IsSuccessStatusCode(parCode))

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CallaDex;
-using CallaDex.Models;
 using RalreRel.Models;
 using RalreRel.Models.SportParams;
 using RalreRel.Services;

@@ -105,7 +105,7 @@ namespace RalreRel.Models {
                     bool contains_map = attached_files.TryGetValue("RouteMap", out string map_entry);
                     if (contains_map && map_entry != null )
                     {
-                        return string.Format("{0}{1}", "https://sportapp.example/", map_entry );
+                        return string.Format("{0}{1}", Environment.GetEnvironmentVariable("RALREREL_STATIC_URL") ?? "https://sportapp.example/", map_entry );
                     }
                 }
                 return string.Empty;

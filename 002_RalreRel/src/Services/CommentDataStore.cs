@@ -1,9 +1,9 @@
-using RalreRel.Interfaces;
 using RalreRel.Models;
 using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.CommentDataStore))]
 namespace RalreRel.Services
 {
     /// <summary>

@@ -1,11 +1,11 @@
 using RalreRel.Helpers;
-using RalreRel.Interfaces;
 using RalreRel.Models;
 using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.CompetitionParticipantsDataStore))]
 namespace RalreRel.Services
 {
     /// <summary>

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.CreditsDataStore))]
 namespace RalreRel.Services
 {
     /// <summary>

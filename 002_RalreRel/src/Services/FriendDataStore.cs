@@ -1,5 +1,4 @@
 using RalreRel.Helpers;
-using RalreRel.Interfaces;
 using RalreRel.Models;
 using RalreRel.WebRequest;
 using System;
@@ -8,6 +7,7 @@ using System.Net;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.FriendDataStore))]
 namespace RalreRel.Services
 {
     /// <summary>

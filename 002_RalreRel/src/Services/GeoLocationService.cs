@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using RalreRel.Helpers;
 using RalreRel.WebRequest;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.GeoLocationService))]
 namespace RalreRel.Services
 {
     /// <summary>

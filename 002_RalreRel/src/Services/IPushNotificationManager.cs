@@ -1,7 +1,6 @@
 using RalreRel.WebRequest;
 using System;
 using System.Threading.Tasks;
-using RalreRel.Data;
 using RalreRel.Helpers;
 using Xamarin.Forms;
 using RalreRel.Services.Internal;
@@ -83,7 +82,7 @@ namespace RalreRel.Services
             {
                 // Old records are cleared before sending. If the request then fails, nothing is
                 // stored and the next call retries.
-                tmpPushNotificationCollection.Delete(x => true);
+                tmpPushNotificationCollection.DeleteAll();
 
                 var tmpResult = await DeviceRequest.RegisterDevice(parToken, tmpAllowPushNotification);
                 if (HttpStatusCodeHelper.IsSuccessStatusCode(tmpResult))

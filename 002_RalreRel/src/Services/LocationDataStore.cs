@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.LocationDataStore))]
 namespace RalreRel.Services
 {
     /// <summary>

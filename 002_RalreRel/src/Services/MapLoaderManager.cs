@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
-using RalreRel.Data;
 using RalreRel.Helpers;
 using RalreRel.Helpers.GpxSerialization;
 using RalreRel.WebRequest;
@@ -15,6 +14,7 @@ using CallaDex;
 using RalreRel.Services.Internal;
 using RalreRel.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.MapLoaderManager))]
 namespace RalreRel.Services
 {
     /// <summary>

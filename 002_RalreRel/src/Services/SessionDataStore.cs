@@ -8,6 +8,7 @@ using RalreRel.Models;
 using RalreRel.Services.Internal;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.SessionDataStore))]
 namespace RalreRel.Services
 {
     /// <summary>
@@ -19,7 +20,7 @@ namespace RalreRel.Services
     {
         private const string SessionCollectionName = "Sessions";
 
-        private LiteDB.LiteCollection<OneSession> SessionCollection;
+        private LiteDB.ILiteCollection<OneSession> SessionCollection;
         /// <summary>
         /// A counter rather than a flag, so overlapping queries keep IsBusy true until the last one
         /// has finished.
@@ -198,9 +199,8 @@ namespace RalreRel.Services
 
             SetIsBusy(true);
 
-            string competIdFound = string.Empty;
             var entitiesResultset = await Task.Run( () => 
-                SessionCollection.Find(x=>x.date > DateTime.Now && x.customProperties.TryGetValue("CompetId", out competIdFound) && competIdFound == parCompetId )
+                SessionCollection.Find(x=>x.date > DateTime.Now && x.customProperties["CompetId"] == parCompetId )
             );
             
             SetIsBusy(false);

@@ -7,6 +7,7 @@ using RalreRel.Models;
 using Xamarin.Forms;
 using Newtonsoft.Json;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.SportDataStore))]
 namespace RalreRel.Services
 {
     /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using System.Linq;
 using RalreRel.Helpers;
 using RalreRel.Services;
 using RalreRel.Services.Internal;
@@ -8,8 +9,8 @@ using Xamarin.Forms;
 using System.Collections.Generic;
 using LiteDB;
 using RalreRel.Models;
-using RalreRel.Services.UI;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.StartUpMessageManager))]
 namespace RalreRel.Services
 {
     /// <summary>
@@ -104,7 +105,8 @@ namespace RalreRel.Services
 
                 // Whatever is still in this dictionary matched no entry in PossibleMessages and is
                 // removed.
-                tmpCollection.Delete(x => tmpMessagesToDelete.ContainsKey(x._id));
+                var tmpIdsToDelete = tmpMessagesToDelete.Keys.ToList();
+                tmpCollection.DeleteMany(x => tmpIdsToDelete.Contains(x._id));
                 if (tmpMessagesToUpdate.Count > 0)
                 {
                     tmpCollection.Upsert(tmpMessagesToUpdate);
@@ -148,7 +150,7 @@ namespace RalreRel.Services
                     tmpCurrentMessage.NextStartUpStep += parMessage.NbStartUpStepToWaitBeforeShowMessage;
                 }
 
-                tmpCollection.Update(tmpCurrentMessage);
+                tmpCollection.Upsert(tmpCurrentMessage);
             });
         }
 
@@ -172,7 +174,7 @@ namespace RalreRel.Services
                     tmpCurrentMessage.NextStartUpStep = -1;
                 }
 
-                tmpCollection.Update(tmpCurrentMessage);
+                tmpCollection.Upsert(tmpCurrentMessage);
             });
             
         }

@@ -1,12 +1,11 @@
 using RalreRel.Models;
-using RalreRel.Resx;
 using RalreRel.WebRequest;
-using RalreRel.WebRequest.Http;
 using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.UpcomingCompetitionDataStore))]
 namespace RalreRel.Services
 {
     /// <summary>

@@ -7,6 +7,7 @@ using System.Net;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.UserInfoDataStore))]
 namespace RalreRel.Services
 {
     /// <summary>

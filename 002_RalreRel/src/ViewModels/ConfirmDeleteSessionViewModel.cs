@@ -1,7 +1,6 @@
 using System;
 using RalreRel.Models;
 using Xamarin.Forms;
-using Constants = CallaDex.Constants;
 namespace RalreRel.ViewModels
 {
     public class ConfirmDeleteSessionViewModel

@@ -3,7 +3,6 @@ using System.Linq;
 using RalreRel.Helpers;
 using RalreRel.Models;
 using RalreRel.Services;
-using RalreRel.UI.Popups;
 using Xamarin.Forms;
 
 namespace RalreRel.ViewModels

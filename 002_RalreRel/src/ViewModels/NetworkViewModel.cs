@@ -3,7 +3,6 @@ using RalreRel.Helpers;
 using RalreRel.Services;
 using RalreRel.WebRequest;
 using Xamarin.Forms;
-using Constants = CallaDex.Constants;
 
 namespace RalreRel.ViewModels
 {

@@ -1,6 +1,5 @@
 using RalreRel.Helpers;
 using RalreRel.Services;
-using RalreRel.UI.Popups;
 using RalreRel.WebRequest;
 using Xamarin.Forms;
 

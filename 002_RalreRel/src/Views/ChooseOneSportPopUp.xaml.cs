@@ -7,7 +7,6 @@ using RalreRel.ViewModels;
 using RalreRel.Models;
 using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Enums;
-using Rg.Plugins.Popup.Converters.TypeConverters;
 using Xamarin.Essentials;
 
 namespace RalreRel.Views

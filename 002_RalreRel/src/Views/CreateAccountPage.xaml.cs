@@ -5,7 +5,6 @@ using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using CallaDex.DataContracts;
 using CallaDex;
 using RalreRel.ViewModels;
 using RalreRel.Helpers;

@@ -1,5 +1,6 @@
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Views.CurrentStackPageManager))]
 namespace RalreRel.Views
 {
     public class CurrentStackPageManager

@@ -1,4 +1,3 @@
-using RalreRel.Views.Hints;
 
 namespace RalreRel.Views
 {

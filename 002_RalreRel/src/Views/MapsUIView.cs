@@ -9,7 +9,6 @@ using Mapsui.Providers;
 using Mapsui.Utilities;
 using Mapsui.UI.Forms;
 using Mapsui.Projection;
-using Mapsui.Extensions;
 using Mapsui.Styles;
 using Mapsui.Geometries;
 using Mapsui.UI;

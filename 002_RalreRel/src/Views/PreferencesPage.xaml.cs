@@ -4,7 +4,6 @@ using Xamarin.Auth;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CallaDex;
-using CallaDex.Dtos;
 using RalreRel.Services;
 
 namespace RalreRel.Views

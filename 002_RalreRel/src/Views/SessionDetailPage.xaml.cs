@@ -2,7 +2,6 @@ using CallaDex;
 using RalreRel.Helpers;
 using RalreRel.Models;
 using RalreRel.Models.SportParams;
-using RalreRel.Services.User;
 using RalreRel.ViewModels;
 using RalreRel.Views.SportParams;
 using System;

@@ -18,6 +18,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Debug = System.Diagnostics.Debug;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.WebRequest.WebRequestManager))]
 namespace RalreRel.WebRequest
 {
     /// <summary>
@@ -34,7 +35,7 @@ namespace RalreRel.WebRequest
 #region CONST
         private const string CredentialFileName = "Credentials.json";
         private const string PreferencesKeepAuthCredentialsKey = "KeepAuthCredentials";
-        public const string RootUrl = "https://service.example/";
+        public static string RootUrl => Environment.GetEnvironmentVariable("RALREREL_ROOT_URL") ?? "https://service.example/";
 #endregion
 
 #region INSTANCE MEMBERS

@@ -4,6 +4,7 @@ using RalreRel.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Droid.Services.DeviceAppStoreManager))]
 namespace RalreRel.Droid.Services
 {
     public class DeviceAppStoreManager : IDeviceAppStoreManager

@@ -8,12 +8,12 @@ using Android.Provider;
 using CallaDex;
 using RalreRel.Models;
 using RalreRel.Services;
-using RalreRel.Tools;
 using Java.Util;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Droid.Services.DeviceCalendarManager))]
 namespace RalreRel.Droid.Services
 {
     /// <summary>

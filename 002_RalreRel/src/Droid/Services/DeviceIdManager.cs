@@ -3,6 +3,7 @@ using Android.Content;
 using RalreRel.Services;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Droid.Services.DeviceIdManager))]
 namespace RalreRel.Droid.Services
 {
     class DeviceIdManager : IDeviceIdManager

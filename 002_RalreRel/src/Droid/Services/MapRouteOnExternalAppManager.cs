@@ -5,6 +5,7 @@ using Android.Net;
 using RalreRel.Services;
 using Plugin.CurrentActivity;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Droid.Services.MapRouteOnExternalAppManager))]
 namespace RalreRel.Droid.Services
 {
     class MapRouteOnExternalAppManager : IMapRouteOnExternalAppManager

@@ -6,10 +6,7 @@ using Android.Content;
 using Android.Gms.Extensions;
 using Android.OS;
 using Android.Runtime;
-using Android.Support.V4.App;
-using Android.Util;
 using Firebase.Messaging;
-using Java.IO;
 using Xamarin.Forms;
 
 namespace RalreRel.Droid.Services

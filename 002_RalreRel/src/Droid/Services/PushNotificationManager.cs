@@ -1,4 +1,3 @@
-using RalreRel.Droid.Tools;
 using RalreRel.Services;
 using Android.App;
 using Android.OS;
@@ -10,10 +9,9 @@ using Xamarin.Essentials;
 using System;
 using System.Threading.Tasks;
 using System.Diagnostics;
-using Android.Support.V4.App;
-using RalreRel.Tools;
 using Plugin.CurrentActivity;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Droid.Services.PushNotificationManager))]
 namespace RalreRel.Droid.Services
 {
     class PushNotificationManager : IPushNotificationManager

@@ -11,10 +11,9 @@ using Xamarin.Auth;
 using Xamarin.Forms;
 using RalreRel.Droid.Services;
 using RalreRel.Views;
-using static Android.Provider.MediaStore;
 using Plugin.CurrentActivity;
-using RalreRel.Constant;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Droid.Services.SocialContentManager))]
 namespace RalreRel.Droid.Services
 {
     internal class SocialContentManager : ISocialContentManager

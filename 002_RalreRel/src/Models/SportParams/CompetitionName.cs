@@ -1,5 +1,4 @@
 using CallaDex;
-using RalreRel.Model.SportParams;
 using RalreRel.Views.SportParams;
 using Xamarin.Forms;
 

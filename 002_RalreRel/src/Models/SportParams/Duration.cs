@@ -1,6 +1,5 @@
 using CallaDex;
 using RalreRel.Models.SportParams;
-using RalreRel.Model.SportParams;
 using RalreRel.Views.SportParams;
 using System;
 using System.Globalization;

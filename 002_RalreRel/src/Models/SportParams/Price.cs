@@ -1,6 +1,5 @@
 using CallaDex;
 using RalreRel.Helpers;
-using RalreRel.Model.SportParams;
 using RalreRel.Views.SportParams;
 using System.Globalization;
 using Xamarin.Forms;

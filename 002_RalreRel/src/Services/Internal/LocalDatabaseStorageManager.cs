@@ -6,6 +6,7 @@ using System.IO;
 using Newtonsoft.Json;
 using Mapsui.Geometries;
 
+[assembly: Xamarin.Forms.Dependency(typeof(RalreRel.Services.Internal.LocalDatabaseStorageManager))]
 namespace RalreRel.Services.Internal
 {
     /// <summary>
@@ -43,7 +44,7 @@ namespace RalreRel.Services.Internal
             return Database.CollectionExists(parName);
         }
 
-        public LiteDB.LiteCollection<T> GetCollection<T>(string parName)
+        public LiteDB.ILiteCollection<T> GetCollection<T>(string parName)
         {
             // LiteDB creates the collection on first use if it does not exist yet.
             return Database.GetCollection<T>(parName);

@@ -1,4 +1,3 @@
-using CallaDex.SessionData;
 using RalreRel.Helpers;
 using RalreRel.Services;
 using RalreRel.ViewModels.SportParams;

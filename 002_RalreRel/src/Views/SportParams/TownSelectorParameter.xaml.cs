@@ -3,10 +3,8 @@ using Xamarin.Forms;
 using System.Net.Http;
 
 using Xamarin.Auth;
-using RalreRel.Networking;
 using Newtonsoft.Json;
 using RalreRel.Helpers;
-using RalreRel.ViewModels.Login;
 using RalreRel.Models;
 using RalreRel.ViewModels.SportParams;
 

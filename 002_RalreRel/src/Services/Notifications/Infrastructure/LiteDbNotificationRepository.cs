@@ -19,7 +19,7 @@ namespace RalreRel.Services.Notifications.Infrastructure
         /// <summary>
         /// Null until RequestLoadNotifications runs; every other member needs it loaded first.
         /// </summary>
-        private LiteCollection<Notification> NotificationsCollection;
+        private ILiteCollection<Notification> NotificationsCollection;
 
         public LiteDbNotificationRepository()
         {
@@ -65,7 +65,8 @@ namespace RalreRel.Services.Notifications.Infrastructure
                                 Message = element.Message,
                                 Sound = element.Sound,
                                 Metadata = element.Metadata,
-                                Vibrate = element.Vibrate
+                                Vibrate = element.Vibrate,
+                                Date = element.Date
                             };
                             // Insert logs and swallows failures, so migration continues past an
                             // alert that cannot be stored.
@@ -79,7 +80,7 @@ namespace RalreRel.Services.Notifications.Infrastructure
                 else
                 {
                     // On later loads, alerts whose send time has passed are removed.
-                    NotificationsCollection.Delete(x => x.SendTime < DateTime.Now);
+                    NotificationsCollection.DeleteMany(x => x.SendTime < DateTime.Now);
                 }
 
                 if (NotificationsCollection.Count() > 0)
@@ -130,12 +131,12 @@ namespace RalreRel.Services.Notifications.Infrastructure
 
         public void Delete(int parId)
         {
-            NotificationsCollection.Delete(x => x.Id == parId);
+            NotificationsCollection.DeleteMany(x => x.Id == parId);
         }
 
         public void DeleteAll()
         {
-            NotificationsCollection.Delete(x => true);
+            NotificationsCollection.DeleteAll();
         }
 
         private int InternalNextNotificationId = 1;
