@@ -97,7 +97,7 @@ namespace RalreRel
             // Each slot is indexed by its EPageStackType value, and the tabs are added in slot
             // order. OnTabbedPageChanged depends on this, because it casts a tab's position back
             // to EPageStackType.
-            RootNavigationPages[(int)EPageStackType.SessionCalendar] = new NavigationPage(new SessionListPage(DateAndHourTimeConstraint.FutureDate))
+            RootNavigationPages[(int)EPageStackType.Calendar] = new NavigationPage(new SessionListPage(DateAndHourTimeConstraint.FutureDate))
             {
                 Title = Localisation.Calendar
             };
@@ -105,7 +105,7 @@ namespace RalreRel
             {
                 Title = Localisation.FindCompet
             };
-            RootNavigationPages[(int)EPageStackType.Friends] = new NavigationPage(new FriendListPage())
+            RootNavigationPages[(int)EPageStackType.FriendList] = new NavigationPage(new FriendListPage())
             {
                 Title = Localisation.Friends
             };

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 using Mapsui.Geometries;
 using Xamarin.Forms;
+using Point = Mapsui.Geometries.Point;
 
 using RalreRel.Services;
 

@@ -44,7 +44,7 @@ namespace RalreRel.Views
         }
         bool IsEmailSyntaxCorrect(string parEmail)
         {
-            return Helpers.EmailValidator.IsEmailSyntaxValid(parEmail);
+            return RalreRel.Helpers.EmailValidator.IsEmailSyntaxValid(parEmail);
         }
 
         bool ValidateAllFields(out string outErrorMessage)
@@ -80,7 +80,7 @@ namespace RalreRel.Views
 
             System.Net.HttpStatusCode result = await NetViewModel.RequestChangePassword(EntryEmail.Text, EntryPassword.Text, EntryNewPassword.Text);
             // In case of errors
-            if (Helpers.HttpStatusCodeHelper.IsSuccessStatusCode(result) == false)
+            if (RalreRel.Helpers.HttpStatusCodeHelper.IsSuccessStatusCode(result) == false)
             {
                 // A 412 from the change-password request is reported as an unauthorized error
                 // rather than through the generic status translation.
@@ -90,7 +90,7 @@ namespace RalreRel.Views
                 }
                 else
                 {
-                    errorMessage = Helpers.HttpStatusCodeHelper.TranslateHttpResultCode(result);
+                    errorMessage = RalreRel.Helpers.HttpStatusCodeHelper.TranslateHttpResultCode(result);
                 }
                 ErrorMessage.Text = errorMessage;
                 return;

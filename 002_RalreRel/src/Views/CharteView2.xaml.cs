@@ -2,8 +2,6 @@ using RalreRel.WebRequest;
 using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Mapsui;
-using Mapsui.Geometries;
 
 namespace RalreRel.Views
 {

@@ -219,7 +219,7 @@ namespace RalreRel.Views
                 // Prefer to request the user to connect himself before.
                 if (ViewModel.IsConnected() == false)
                 {
-                    Page LoginPage = new LoginPage();
+                    Page LoginPage = new LoginPage(this);
                     await NavigationHelper.NavigateToPage(LoginPage, Navigation);
                     return;
                 }

@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using RalreRel.ViewModels;

@@ -83,7 +83,7 @@ namespace RalreRel.Views
             // Returns to the root page first so the detail page is pushed onto a stack that holds
             // only this list.
             await Navigation.PopToRootAsync(animated: false);
-            await NavigationHelper.NavigateToPage(new CompetitionDetailPage(oSummary), this.Navigation, animated: false);
+            await NavigationHelper.NavigateToPage(new CompetitionDetailPage(oSummary), this.Navigation, parAnimated: false);
         }
 
         async void OnCompetItemSelected(Object parSender, SelectedItemChangedEventArgs parArgs)

@@ -125,8 +125,8 @@ namespace RalreRel.Views
                 if (PathOnMap.Vertices.Count == 1)
                     nbKmToShow = 4;
                 BoundingBox boxSpatialCoordinates = PathOnMap.BoundingBox;
-                Point minPointSpatialCoordinates = Helpers.DistanceHelper.AddNbKmsToPoint(boxSpatialCoordinates.Min, -nbKmToShow);
-                Point maxPointSpatialCoordinates = Helpers.DistanceHelper.AddNbKmsToPoint(boxSpatialCoordinates.Max, nbKmToShow);
+                Point minPointSpatialCoordinates = RalreRel.Helpers.DistanceHelper.AddNbKmsToPoint(boxSpatialCoordinates.Min, -nbKmToShow);
+                Point maxPointSpatialCoordinates = RalreRel.Helpers.DistanceHelper.AddNbKmsToPoint(boxSpatialCoordinates.Max, nbKmToShow);
                 boxSpatialCoordinates = new BoundingBox(minPointSpatialCoordinates, maxPointSpatialCoordinates);
                 // The padded box is in lon/lat (EPSG:4326). It is converted to the map's EPSG:3857
                 // before it is used for navigation.
@@ -170,17 +170,17 @@ namespace RalreRel.Views
                 {
                     Point segStart = PathOnMap.Vertices[index - 1];
                     Point segEnd = PathOnMap.Vertices[index];
-                    double segLengthInKm = Helpers.DistanceHelper.GetDistanceInKmBetweenPoints(segStart, segEnd);
+                    double segLengthInKm = RalreRel.Helpers.DistanceHelper.GetDistanceInKmBetweenPoints(segStart, segEnd);
                     double segLength;
                     // Markers are placed per mile when the unit system is "mile", and per
                     // kilometre for "metre" or any other value.
-                    switch (Helpers.LocalisationHelper.GetMetricSystemToUse())
+                    switch (RalreRel.Helpers.LocalisationHelper.GetMetricSystemToUse())
                     {
                         case "metre":
                             segLength = segLengthInKm;
                             break;
                         case "mile":
-                            segLength = Helpers.LocalisationHelper.ConvertKmToMiles(segLengthInKm);
+                            segLength = RalreRel.Helpers.LocalisationHelper.ConvertKmToMiles(segLengthInKm);
                             break;
                         default:
                             segLength = segLengthInKm;
@@ -208,7 +208,7 @@ namespace RalreRel.Views
                             // the marker falls. It stays within 0..1 because this branch runs only
                             // when the marker lies inside the segment.
                             double distanceRatio = (distToOriginOfSection + distToKmNow) / segLength;
-                            Point currentPointOnPath = Helpers.DistanceHelper.Lerp(segStart, segEnd, distanceRatio);
+                            Point currentPointOnPath = RalreRel.Helpers.DistanceHelper.Lerp(segStart, segEnd, distanceRatio);
                             feature = new Mapsui.Providers.Feature();
                             feature.Geometry = currentPointOnPath;
                             feature.Styles.Add(new LabelStyle

@@ -9,4 +9,11 @@ namespace RalreRel.Views
         /// </summary>
         public const string MessageShowCompetDetail = "ShowCompetDetails";
     }
+
+    /// <summary>
+    /// Sender type of the app-wide messages, such as "ShowCompetDetails".
+    /// </summary>
+    public interface IGenericMessageSender
+    {
+    }
 }

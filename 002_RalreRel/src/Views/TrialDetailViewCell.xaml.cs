@@ -44,7 +44,7 @@ namespace RalreRel.Views
 
             if ( BindingContext != null && BindingContext is OneTrialViewModel trialVM )
             {
-                Helpers.SportGenericPropertiesHelper.GenerateParamsFromProperties(trialVM.trial.properties, TrialCustomProperties.SpecialProperties, out List<ISportParameter> params_list);
+                RalreRel.Helpers.SportGenericPropertiesHelper.GenerateParamsFromProperties(trialVM.trial.properties, TrialCustomProperties.SpecialProperties, out List<ISportParameter> params_list);
 
                 if ( params_list.Count > 0 )
                 {

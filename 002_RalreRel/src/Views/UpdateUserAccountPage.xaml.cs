@@ -131,7 +131,7 @@ namespace RalreRel.Views
 			if (HttpStatusCodeHelper.IsSuccessStatusCode(HttpStatusResult))
 			{
 				MessageToShow = Localisation.UserAccountSuccessfullyUpdated;
-				await Navigation.PopModalAsync();
+				await Navigation.PopAsync();
             }
 			else
 			{

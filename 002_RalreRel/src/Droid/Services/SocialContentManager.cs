@@ -52,7 +52,7 @@ namespace RalreRel.Droid.Services
                     if (this.MustSaveSocialAccounts)
                     {
                         this.FacebookAccount = e.Account;
-                        await SecureStorageAccountStore.SaveAsync(this.FacebookAccount, this.ServiceName);
+                        await SecureStorageAccountStore.SaveAsync(this.FacebookAccount, ServiceName);
                     }
                     // Called only on successful authentication; a cancelled login calls nothing.
                     parSuccessLoginFunc(e.Account);

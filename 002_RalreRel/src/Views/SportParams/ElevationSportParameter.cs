@@ -22,7 +22,7 @@ namespace RalreRel.Views.SportParams
             // Applied before SetViewValue so the initial text is already held to whole numbers.
             EntryValue.SetFloatForbidden();
             this.SetViewValue(parElevation);
-            this.LabelDistanceUnit.Text = Helpers.LocalisationHelper.GetElevationUnitTranslated();
+            this.LabelDistanceUnit.Text = RalreRel.Helpers.LocalisationHelper.GetElevationUnitTranslated();
 
             // Subscribed last, so setting the initial value never triggers an update message.
             EntryValue.Unfocused += EntryValue_Unfocused;

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RalreRel.Views.SportParams
 {
-    public delegate void RemoveSportParamViewEventHandler(OneSportParamTextView parOneSportParamView);
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OneSportParamTextView : StackLayout, IOneSportParamView
