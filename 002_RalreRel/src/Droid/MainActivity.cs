@@ -37,6 +37,7 @@ namespace RalreRel.Droid
 			PermissionLocker = new object();
 
 			base.OnCreate(bundle);
+			Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(this, bundle);
 
 			// Popup must be initialised alongside Forms before LoadApplication so popup pages can
 			// attach to this activity.
@@ -80,6 +81,13 @@ namespace RalreRel.Droid
 				base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 				PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 			}
+		}
+
+		protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+		{
+			base.OnActivityResult(requestCode, resultCode, data);
+			if (requestCode == Services.FilePicker.PickFileRequestCode)
+				Services.FilePicker.OnFilePicked(resultCode == Result.Ok ? data?.Data : null);
 		}
 
 		protected override async void OnNewIntent(Intent intent)

@@ -1,0 +1,13 @@
+using System.Xml.Serialization;
+
+namespace RalreRel.Helpers.GpxSerialization.Xml.Gpx.Gpx11
+{
+    [XmlType(Namespace = "http://www.topografix.com/GPX/1/1")]
+    public class GpxWaypoint : GpxWaypointBase
+    {
+        [XmlElement("link")]
+        public GpxLink[] link { get; set; }
+
+        public GpxFixType fix { get; set; }
+    }
+}
