@@ -12,7 +12,7 @@ namespace Xamarin.Essentials
         private const string FileName = "SecureStorage.json";
         private static readonly object Lock = new object();
 
-        private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), FileName);
+        private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify), FileName);
 
         private static Dictionary<string, string> Load()
         {
