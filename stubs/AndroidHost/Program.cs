@@ -5,14 +5,15 @@ using System;
 using Stubs.Host;
 
 string compet = null, data = null, locale = null, timeZone = null;
-for (int i = 0; i + 1 < args.Length; i += 2)
+for (int i = 0; i < args.Length; i += 2)
 {
-	switch (args[i])
+	var value = i + 1 < args.Length ? args[i + 1] : null;
+	switch (value == null ? null : args[i])
 	{
-		case "--compet": compet = args[i + 1]; break;
-		case "--data": data = args[i + 1]; break;
-		case "--locale": locale = args[i + 1]; break;
-		case "--tz": timeZone = args[i + 1]; break;
+		case "--compet": compet = value; break;
+		case "--data": data = value; break;
+		case "--locale": locale = value; break;
+		case "--tz": timeZone = value; break;
 		default: Console.Error.WriteLine("usage: AndroidHost [--compet <id>] [--data <dir>] [--locale fr_FR] [--tz Europe/Paris]"); return 2;
 	}
 }

@@ -56,9 +56,7 @@ namespace Rg.Plugins.Popup.Animations
 		public double ScaleOut { get; set; }
 		public uint DurationIn { get; set; }
 		public uint DurationOut { get; set; }
-		[TypeConverter(typeof(EasingTypeConverter))]
 		public Easing EasingIn { get; set; }
-		[TypeConverter(typeof(EasingTypeConverter))]
 		public Easing EasingOut { get; set; }
 		public bool HasBackgroundAnimation { get; set; }
 	}
