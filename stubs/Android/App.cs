@@ -59,6 +59,18 @@ namespace Android.App
 		protected virtual void OnDestroy() { }
 		protected virtual void OnNewIntent(Intent intent) { }
 		public virtual void OnBackPressed() => Finish();
+		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+
+		// The system's document picker answers with the file the host names (PickedDocument or
+		// RALREREL_PICK_FILE), or is cancelled when none is named.
+		public static string PickedDocument { get; set; } = Environment.GetEnvironmentVariable("RALREREL_PICK_FILE");
+		public void StartActivityForResult(Intent intent, int requestCode)
+		{
+			Recorder.StartedActivities.Add(intent);
+			Recorder.Print("StartActivityForResult " + intent);
+			MainLoop.Current.Post(() => OnActivityResult(requestCode, PickedDocument == null ? Result.Canceled : Result.Ok,
+				PickedDocument == null ? null : new Intent { Data = Android.Net.Uri.Parse(new Uri(System.IO.Path.GetFullPath(PickedDocument)).AbsoluteUri) }));
+		}
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
 
 		// As on Android, a finishing activity is paused, stopped and destroyed by the main loop afterwards.
@@ -84,6 +96,8 @@ namespace Android.App
 		public void PerformDestroy() { OnDestroy(); State = "destroyed"; }
 		public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
 	}
+
+	public enum Result { Canceled = 0, Ok = -1 }
 
 	public enum NotificationImportance { Low = 2, Default = 3, High = 4 }
 
@@ -174,5 +188,16 @@ namespace Android.App
 		}
 
 		public void Cancel() => All.Remove(this);
+	}
+}
+
+namespace Android
+{
+	public static class Resource
+	{
+		public static class Drawable
+		{
+			public const int IcDialogInfo = 17301659;
+		}
 	}
 }

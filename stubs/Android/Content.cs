@@ -44,6 +44,8 @@ namespace Android.Content
 		public const string ActionMain = "android.intent.action.MAIN";
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
+		public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
+		public const string CategoryOpenable = "android.intent.category.OPENABLE";
 
 		readonly Dictionary<string, object> _extras = new Dictionary<string, object>();
 
@@ -57,6 +59,9 @@ namespace Android.Content
 		// The class an explicit intent is for (Android: a ComponentName).
 		public Type Component { get; set; }
 
+		public string Type { get; private set; }
+		public Intent SetType(string type) { Type = type; return this; }
+		public Intent AddCategory(string category) => this;
 		public Intent PutExtra(string name, string value) { _extras[name] = value; return this; }
 		public Intent PutExtra(string name, int value) { _extras[name] = value; return this; }
 		public string GetStringExtra(string name) => _extras.TryGetValue(name, out var v) ? v as string : null;
