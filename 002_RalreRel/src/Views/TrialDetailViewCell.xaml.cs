@@ -17,10 +17,6 @@ namespace RalreRel.Views
         /// on both the sending and the receiving side.
         /// </summary>
         public const string MessageAddToCalendarClicked = "TrialAddToCalendar_Clicked";
-        /// <summary>
-        /// No button in the XAML is wired to the handler that sends this message, so it is only
-        /// sent if a handler is hooked up elsewhere.
-        /// </summary>
         public const string MessageAddToFacebookClicked = "TrialAddToFacebook_Clicked";
         public const string MessageViewMapClicked = "TrialViewMap_Clicked";
 

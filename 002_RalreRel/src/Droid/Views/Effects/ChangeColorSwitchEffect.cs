@@ -4,6 +4,9 @@ using Xamarin.Forms.Platform.Android;
 using Android.Support.V7.Widget;
 using Android.Graphics;
 
+[assembly: Xamarin.Forms.ResolutionGroupName(RalreRel.Views.Effects.ChangeColorSwitchEffect.GroupName)]
+[assembly: Xamarin.Forms.ExportEffect(typeof(RalreRel.Droid.Views.Effects.ChangeColorSwitchEffect), "ChangeColorSwitchEffect")]
+
 /// <summary>
 /// The ChangeColorSwitchEffect sets different colors if the Switch is OFF or ON.
 /// </summary>
