@@ -134,7 +134,7 @@ namespace RalreRel.Views
         private async void OnTrialBeNoticedClicked(TrialDetailViewCell parSenders)
         {
             // Unlike the other cell actions, this passes CurrentSelectedTrial without a null
-            // check, so it can be null if no trial was selected.
+            // check: it is null if no trial was selected, and the view model then does nothing.
             await ViewModel.RequestBeNoticedForTrial(CurrentSelectedTrial);
         }
 
