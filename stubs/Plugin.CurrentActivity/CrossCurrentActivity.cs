@@ -1,10 +1,10 @@
-// Stands in for Plugin.CurrentActivity: a settable holder of the current activity (the host sets it, as a MainApplication's
-// lifecycle callbacks would).
+// Stands in for Plugin.CurrentActivity: a settable holder of the current activity, set by Init from the activity.
 namespace Plugin.CurrentActivity
 {
 	public interface ICurrentActivity
 	{
 		Android.App.Activity Activity { get; set; }
+		void Init(Android.App.Activity activity, Android.OS.Bundle bundle);
 	}
 
 	public static class CrossCurrentActivity
@@ -15,5 +15,6 @@ namespace Plugin.CurrentActivity
 	public class CurrentActivityImplementation : ICurrentActivity
 	{
 		public Android.App.Activity Activity { get; set; }
+		public void Init(Android.App.Activity activity, Android.OS.Bundle bundle) => Activity = activity;
 	}
 }

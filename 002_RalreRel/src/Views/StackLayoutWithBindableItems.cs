@@ -42,7 +42,7 @@ namespace RalreRel.Views
 
             // Assigning a new list raises no CollectionChanged, so a Reset is sent by hand to
             // rebuild the children right away.
-            var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset, parNewItemSources, parOldItemSources);
+            var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
 
             stackLayout.ItemsSourceCollectionChanged(null, args);
 

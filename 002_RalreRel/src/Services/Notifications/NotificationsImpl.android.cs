@@ -45,7 +45,7 @@ namespace RalreRel.Services.Notifications
                 NotificationManagerCompat.From(context).Notify(notification.Id, builder.Build());
 
                 if (notification.Vibrate)
-                    Vibrate();
+                    Vibrate(300);
             }
 
             return Task.CompletedTask;

@@ -20,7 +20,7 @@ namespace RalreRel.ViewModels.SportParams {
             foreach (CultureInfo culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures)) {
                 // The invariant culture is skipped before building a RegionInfo from it.
                 if (!culture.Equals(CultureInfo.InvariantCulture)) {
-                    RegionInfo region = new RegionInfo(culture.LCID);
+                    RegionInfo region = new RegionInfo(culture.Name);
                     // The first culture met for a currency decides the symbol shown; later
                     // cultures with the same currency name are ignored.
                     if (!(symbol_name_map.ContainsKey(region.CurrencyEnglishName))) {
