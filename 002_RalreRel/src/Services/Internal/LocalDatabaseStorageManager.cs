@@ -41,7 +41,18 @@ namespace RalreRel.Services.Internal
         public bool CollectionExists(string parName)
         {
             // Lets callers create indexes only when a collection is first made.
-            return Database.CollectionExists(parName);
+            // LiteDB 5 lists the names from a dictionary that a collection being created on
+            // another thread may change meanwhile: the list is then read again.
+            while (true)
+            {
+                try
+                {
+                    return Database.CollectionExists(parName);
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
         }
 
         public LiteDB.ILiteCollection<T> GetCollection<T>(string parName)
