@@ -239,7 +239,7 @@ public static class ServerHost
                     }
                 t.attached_files = files.Count > 0 ? files : null;
             }
-            x.last_contributor = u.Nickname;
+            x.last_contributor = u.Id;
             x.Country = st.Places.CountryOf(x.address_town, x.address_county);
             st.Compets[x._id] = x;
             u.Xp += xp;
