@@ -325,8 +325,9 @@ namespace RalreRel.ViewModels
                 SportGenericPropertiesHelper.CreateSportParamFilterForSport(sport, processedProperties, true, allFilters);
             }
 
-            // On créé le dictionnaire de filtre de recherche
-            SportPropertyFilters = new Dictionary<string, string>() ;
+            // On créé le dictionnaire de filtre de recherche, rempli sur place : la dernière requête le garde
+            SportPropertyFilters ??= new Dictionary<string, string>() ;
+            SportPropertyFilters.Clear() ;
             foreach((ISportParameter, SportParameterFilter) sportFilter in allFilters)
             {
                 // Dictionary.Add throws ArgumentException if two filters share the same
