@@ -1,3 +1,4 @@
+using System.Globalization;
 using CallaDex;
 using Newtonsoft.Json;
 using Plugin.Geolocator;
@@ -173,6 +174,85 @@ namespace RalreRel.Tests
             TypeAndWait(PlaceBox, "Vaucl");
             Pick(PlaceBox, l => l.county?.county == "84");
             Assert.Equal(new[] { run10, run42, ride }, Listed(ListPage).Where(n => n.StartsWith("Avignon")));
+        }
+
+        [Fact]
+        public void Job10_the_21st_result_comes_with_the_next_page_and_a_tapped_result_opens_its_detail()
+        {
+            var user = CreateUser();
+            string prefix = Unique("Ajaccio race ") + " ";
+            for (int i = 1; i <= 21; i++)
+                Compet(user, prefix + i, "Ajaccio", "2A", 41.919, 8.738, parDays: i);
+            TypeAndWait(PlaceBox, "Corse");
+            Pick(PlaceBox, l => l.county?.county == "2A");
+            var list = Find<ListView>(ListPage, "CompetsListView");
+            var items = list.ItemsSource.Cast<OneCompetitionSummary>().ToList();
+            Assert.Equal(20, items.Count(c => c.name.StartsWith(prefix)));
+
+            Raise(ListPage, "OnCompetItemAppearing", list, new ItemVisibilityEventArgs(items[19], 19));
+            items = list.ItemsSource.Cast<OneCompetitionSummary>().ToList();
+            Assert.Equal(prefix + 21, items[20].name);
+
+            OnLoop(() => list.SelectedItem = items[20]);
+            var detail = Assert.IsType<CompetitionDetailPage>(Top((int)EPageStackType.CompetitionList));
+            Assert.Equal(prefix + 21, ((CompetitionDetailViewModel)detail.BindingContext).competition_name);
+            Assert.Null(list.SelectedItem);
+            Run(() => Tab((int)EPageStackType.CompetitionList).PopToRootAsync());
+        }
+
+        static Page OpenMore(MoreMenuAction parAction)
+        {
+            SelectTab((int)EPageStackType.More);
+            var menu = (MoreMenuPage)Tab((int)EPageStackType.More).RootPage;
+            OnLoop(() => Find<ListView>(menu, "MainMenuListView").SelectedItem = ((MoreMenuViewModel)menu.BindingContext).MainMenuItems.First(i => i.Action == parAction));
+            return Top((int)EPageStackType.More);
+        }
+
+        static void CloseMore()
+        {
+            Run(() => Tab((int)EPageStackType.More).PopToRootAsync());
+            SelectTab((int)EPageStackType.CompetitionList);
+        }
+
+        [Fact]
+        public void Job11_competitions_soon_lists_the_next_ones_of_the_device_country()
+        {
+            var user = CreateUser();
+            string soon = Unique("Lille run "), later = Unique("Lille trail ");
+            Compet(user, later, "Lille", "59", 50.629, 3.057, parDays: 2);
+            Compet(user, soon, "Lille", "59", 50.629, 3.057, parDays: 0);
+            // A device in France
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+            CultureInfo.CurrentCulture.ClearCachedData();
+            try
+            {
+                var page = OpenMore(MoreMenuAction.ShowNextCompetitions);
+                Assert.Equal(Localisation.CompetsSoon, page.Title);
+                var listed = Listed(page);
+                Assert.True(listed.IndexOf(soon) >= 0 && listed.IndexOf(soon) < listed.IndexOf(later));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                culture.ClearCachedData();
+                CloseMore();
+            }
+        }
+
+        [Fact]
+        public void Job12_last_registrations_lists_the_competitions_last_registered_to_first()
+        {
+            var user = CreateUser();
+            string first = Unique("Nancy run "), last = Unique("Metz run ");
+            string firstId = Compet(user, first, "Nancy", "54", 48.692, 6.184), lastId = Compet(user, last, "Metz", "57", 49.120, 6.176);
+            Assert.True(Send(HttpMethod.Put, "compet_participant", new { compet_id = firstId, device_id = Unique("device") }).Result.IsSuccessStatusCode);
+            Assert.True(Send(HttpMethod.Put, "compet_participant", new { compet_id = lastId, device_id = Unique("device") }).Result.IsSuccessStatusCode);
+
+            var page = OpenMore(MoreMenuAction.ShowLastCompetitionRegistrations);
+            Assert.Equal(Localisation.LastRegistrations, page.Title);
+            Assert.Equal(new[] { last, first }, Listed(page).Take(2));
+            CloseMore();
         }
 
         [Fact]
