@@ -32,13 +32,13 @@ namespace RalreRel.Tests
         {
             OnLoop(() => parBox.Text = parText);
             Thread.Sleep(500);
-            AndroidHostRunner.Loop.Advance(500);
+            AndroidHostRunner.Loop.Advance(1000);
         }
 
         static void Pick(AutoCompleteView parBox, Func<OneLocation, bool> parWhich) =>
             OnLoop(() => parBox.SuggestionsListView.SelectedItem = parBox.Suggestions.Cast<OneLocation>().First(parWhich));
 
-        /// <summary>A competition of one trial starting parDays from today, made by parUser; gives its id.</summary>
+        /// <summary>A competition of one trial starting parDays from today (before those other tests make 30 days ahead), made by parUser; gives its id.</summary>
         string Compet((string Email, string Password, string Nickname) parUser, string parName, string parTown, string parCounty, double parLat, double parLon,
             int parDays = 1, string parSport = "Running", string parDistance = "10")
         {

@@ -58,11 +58,12 @@ namespace RalreRel.Tests
         void Invite((string Email, string Password, string Nickname) parFrom, (string Email, string Password, string Nickname) parTo) =>
             Assert.True(Send(HttpMethod.Put, "friend", new { friend_id = UserId(parTo) }, parFrom.Email, parFrom.Password).Result.IsSuccessStatusCode);
 
+        /// <summary>Types in an autocomplete box and lets the suggestion delay pass (real time for its clock check, then the timer).</summary>
         static void TypeAndWait(AutoCompleteView parBox, string parText)
         {
             OnLoop(() => parBox.Text = parText);
             Thread.Sleep(500);
-            AndroidHostRunner.Loop.Advance(500);
+            AndroidHostRunner.Loop.Advance(1000);
         }
 
         [Fact]
