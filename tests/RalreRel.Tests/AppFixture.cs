@@ -35,6 +35,8 @@ namespace RalreRel.Tests
             Recorder.Quiet = true;
             AndroidHostRunner.Setup(locale: "en_US");
             AndroidHostRunner.Launch<MainActivity>();
+            // The tab renderer selects the start tab again 200 ms after a launch
+            AndroidHostRunner.Loop.Advance(200);
         }
 
         public void Dispose() => Server.StopAsync().GetAwaiter().GetResult();
@@ -96,14 +98,15 @@ namespace RalreRel.Tests
         protected static int Counter;
         protected static string Unique(string parPrefix) => $"{parPrefix}{Interlocked.Increment(ref Counter)}{Environment.TickCount % 10000}";
 
-        protected async Task<HttpResponseMessage> Send(HttpMethod parMethod, string parPath, object parBody = null, string parEmail = null, string parPassword = null)
+        /// <summary>Not awaited here, so that waiting on it never needs the main loop.</summary>
+        protected Task<HttpResponseMessage> Send(HttpMethod parMethod, string parPath, object parBody = null, string parEmail = null, string parPassword = null)
         {
             var request = new HttpRequestMessage(parMethod, Fixture.RootUrl + "api/" + parPath);
             if (parBody != null)
                 request.Content = new StringContent(JsonConvert.SerializeObject(parBody), Encoding.UTF8, "application/json");
             if (parEmail != null)
                 request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.ASCII.GetBytes(parEmail + ":" + parPassword)));
-            return await Http.SendAsync(request);
+            return Http.SendAsync(request);
         }
 
         /// <summary>An account on the backend; gives its e-mail, password and nickname.</summary>
