@@ -39,10 +39,24 @@ namespace RalreRel.Tests
             Run(() => Tab((int)EPageStackType.CompetitionList).PopToRootAsync());
             var list = (CompetitionListPage)Top((int)EPageStackType.CompetitionList);
             var search = (CompetitionListViewModel)list.BindingContext;
-            Run(() => search.RequestLoadCompetitionAtPosition(search.SportsChoosenName, Latitude, Longitude, 0));
+            Await(() => search.RequestLoadCompetitionAtPosition(search.SportsChoosenName, Latitude, Longitude, 0));
             OnLoop(() => Find<ListView>(list, "CompetsListView").SelectedItem = search.CompetitionItems.First(c => c._id == parCompetId));
             return Assert.IsType<CompetitionDetailPage>(Top((int)EPageStackType.CompetitionList));
         }
+
+        /// <summary>
+        /// Like Run, but the loop runs until the task ends: a reply of the backend or a query of
+        /// the store may take longer than the quiet time after which Run takes the loop as idle.
+        /// </summary>
+        protected static T Await<T>(Func<Task<T>> parAction)
+        {
+            Task<T> task = null;
+            OnLoop(() => task = parAction());
+            Assert.True(AndroidHostRunner.Loop.RunUntil(() => task.IsCompleted));
+            return task.Result;
+        }
+
+        protected static void Await(Func<Task> parAction) => Await(async () => { await parAction(); return true; });
 
         protected static CompetitionDetailViewModel Model(Page parPage) => (CompetitionDetailViewModel)parPage.BindingContext;
 
@@ -62,9 +76,6 @@ namespace RalreRel.Tests
 
         protected static IEnumerable<Element> Descendants(Element parElement) =>
             ((IElementController)parElement).LogicalChildren.SelectMany(c => Descendants(c).Prepend(c));
-
-        protected static void LogIn((string Email, string Password, string Nickname) parUser) =>
-            Assert.True(Run(() => Get<NetworkConnectionManager>().RequestConnect(parUser.Email, parUser.Password)) == System.Net.HttpStatusCode.OK);
 
         protected static void LogOut() => OnLoop(() => Get<NetworkConnectionManager>().RequestDisconnect());
 
