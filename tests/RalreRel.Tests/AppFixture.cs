@@ -72,6 +72,7 @@ namespace RalreRel.Tests
         {
             Task<T> task = null;
             OnLoop(() => task = parAction());
+            AndroidHostRunner.Loop.RunUntil(() => task.IsCompleted);
             return task.GetAwaiter().GetResult();
         }
 

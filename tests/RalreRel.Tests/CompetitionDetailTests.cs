@@ -9,17 +9,17 @@ using Xunit;
 namespace RalreRel.Tests
 {
     /// <summary>
-    /// What the competition detail tests share: competitions in Ajaccio (a place no other test
+    /// What the competition detail tests share: competitions in Strasbourg (a place no other test
     /// uses, so the list search finds them on its first page), opened from the list.
     /// </summary>
     public abstract class DetailTest : AppTest
     {
-        protected const double Latitude = 41.919, Longitude = 8.738;
+        protected const double Latitude = 48.573, Longitude = 7.752;
 
         protected DetailTest(AppFixture parFixture) : base(parFixture) { }
 
         protected string CreateHere((string Email, string Password, string Nickname) parUser, params (string Sport, string Distance)[] parTrials) =>
-            CreateCompetition(parUser, Unique("Corsica trail "), Latitude, Longitude, "Ajaccio", "2A", parTrials);
+            CreateCompetition(parUser, Unique("Alsace trail "), Latitude, Longitude, "Strasbourg", "67", parTrials);
 
         /// <summary>
         /// The author changes the competition on the backend (the stored one, changed, sent back),
@@ -32,31 +32,17 @@ namespace RalreRel.Tests
             Assert.True((await Send(HttpMethod.Put, "compet", compet, parUser.Email, parUser.Password)).IsSuccessStatusCode);
         }).Wait();
 
-        /// <summary>The competitions around Ajaccio in the list, then a tap on one.</summary>
+        /// <summary>The competitions around Strasbourg in the list, then a tap on one.</summary>
         protected static CompetitionDetailPage OpenFromList(string parCompetId)
         {
             SelectTab((int)EPageStackType.CompetitionList);
             Run(() => Tab((int)EPageStackType.CompetitionList).PopToRootAsync());
             var list = (CompetitionListPage)Top((int)EPageStackType.CompetitionList);
             var search = (CompetitionListViewModel)list.BindingContext;
-            Await(() => search.RequestLoadCompetitionAtPosition(search.SportsChoosenName, Latitude, Longitude, 0));
+            Run(() => search.RequestLoadCompetitionAtPosition(search.SportsChoosenName, Latitude, Longitude, 0));
             OnLoop(() => Find<ListView>(list, "CompetsListView").SelectedItem = search.CompetitionItems.First(c => c._id == parCompetId));
             return Assert.IsType<CompetitionDetailPage>(Top((int)EPageStackType.CompetitionList));
         }
-
-        /// <summary>
-        /// Like Run, but the loop runs until the task ends: a reply of the backend or a query of
-        /// the store may take longer than the quiet time after which Run takes the loop as idle.
-        /// </summary>
-        protected static T Await<T>(Func<Task<T>> parAction)
-        {
-            Task<T> task = null;
-            OnLoop(() => task = parAction());
-            Assert.True(AndroidHostRunner.Loop.RunUntil(() => task.IsCompleted));
-            return task.Result;
-        }
-
-        protected static void Await(Func<Task> parAction) => Await(async () => { await parAction(); return true; });
 
         protected static CompetitionDetailViewModel Model(Page parPage) => (CompetitionDetailViewModel)parPage.BindingContext;
 
@@ -104,7 +90,7 @@ namespace RalreRel.Tests
 
             var page = OpenFromList(competId);
             var model = Model(page);
-            Assert.StartsWith("Corsica trail", model.competition_name);
+            Assert.StartsWith("Alsace trail", model.competition_name);
             Assert.Equal(("https://race.example/", true), (Find<Label>(page, "LabelOfficialSite").Text, Find<Label>(page, "LabelOfficialSite").IsVisible));
             Assert.Equal(("https://race.example/register", true), (Find<Label>(page, "LabelEngagementSite").Text, Find<Label>(page, "LabelEngagementSite").IsVisible));
             Assert.Equal("Participants: 0", model.NbParticipantsFormated);

@@ -23,7 +23,7 @@ namespace RalreRel.Tests
         static long Ms(DateTime parUtc) => new DateTimeOffset(parUtc).ToUnixTimeMilliseconds();
 
         static List<OneSession> SessionsOf(string parCompetId) =>
-            Await(() => Get<SessionDataStore>().GetSessionsCreatedFromCompetition(parCompetId)).ToList();
+            Run(() => Get<SessionDataStore>().GetSessionsCreatedFromCompetition(parCompetId)).ToList();
 
         static Notification ReminderOf(string parCompetId) =>
             Run(() => CrossNotifications.Current.GetScheduledNotifications()).SingleOrDefault(n => n.Metadata["CompetId"] == parCompetId);

@@ -57,7 +57,7 @@ namespace RalreRel.ViewModels
             // The reminder button shows only when more than one whole day remains before the trial
             // start hour, or before the competition start if the trial has none. For example, 47
             // hours ahead gives Days == 1, so the button is hidden.
-            CanShowBeNoticedButton = (_referenceHour - DateTime.Now).Days > 1;
+            CanShowBeNoticedButton = (_referenceHour - DateTime.UtcNow).Days > 1;
             RoutePath = new LineString();
         }
 
