@@ -98,10 +98,14 @@ namespace RalreRel.Views
 		/// <param name="parArgs">Arguments</param>
 		private async void OnCreateAccountPageDisappearing(object parSender, EventArgs parArgs)
 		{
-			// When account creation leaves no credentials needed, this login page is popped too,
-			// returning past it.
+			// When account creation leaves no credentials needed, this login page gives way to the
+			// page it stands for (the connect event came while the creation page was on top).
 			if (!NetViewModel.NeedClientCredentials())
+			{
+				if (PageToShowWhenConnected != null)
+					Navigation.InsertPageBefore(PageToShowWhenConnected, this);
 				await Navigation.PopAsync();
+			}
 		}
 
 		/// <summary>
