@@ -29,15 +29,15 @@ namespace RalreRel.Tests
 
         static List<Account> FacebookAccounts() => SecureStorageAccountStore.FindAccountsForServiceAsync("Facebook").Result ?? new List<Account>();
 
-        /// <summary>Opens the competition's detail and expands its first trial; gives the page and the trial's cell.</summary>
-        static (CompetitionDetailPage Page, Cell Cell) OpenFirstTrial(string parCompetId)
+        /// <summary>Opens the competition's detail and expands its first trial; gives the trial's cell.</summary>
+        static Cell OpenFirstTrial(string parCompetId)
         {
             Run(() => App.ShowOneCompetScreen(parCompetId));
             var detail = Assert.IsType<CompetitionDetailPage>(Top(Competitions));
             var list = (ListView)detail.Content;
             var trial = ((CompetitionDetailViewModel)detail.BindingContext).TrialViewModels.First();
             OnLoop(() => list.SelectedItem = trial);
-            return (detail, ((ITemplatedItemsView<Cell>)list).TemplatedItems[0]);
+            return ((ITemplatedItemsView<Cell>)list).TemplatedItems[0];
         }
 
         /// <summary>More → Preferences, then the switch of this rank set, and back.</summary>
@@ -61,6 +61,7 @@ namespace RalreRel.Tests
             string competId = CreateCompetition(user, Unique("Unit trail"));
             LogIn(user.Email, user.Password);
             OnLoop(() => SecureStorageAccountStore.SaveAsync(new Account("fb-user", new Dictionary<string, string>()), "Facebook"));
+            Assert.NotEmpty(FacebookAccounts());
             string deviceId = Get<IDeviceIdManager>().GetUniqueId();
             Assert.True(Fixture.Store.GetDevice(deviceId).accept_notification);
 
@@ -74,7 +75,7 @@ namespace RalreRel.Tests
             Toggle(switches[3], false);
             Assert.False(Fixture.Store.GetDevice(deviceId).accept_notification);
 
-            Assert.Contains("6.21 miles", Descendants(OpenFirstTrial(competId).Cell).OfType<Label>().Select(l => l.Text));
+            Assert.Contains("6.21 miles", Descendants(OpenFirstTrial(competId)).OfType<Label>().Select(l => l.Text));
             CloseDetail();
 
             Toggle(switches[0], false);
@@ -125,7 +126,7 @@ namespace RalreRel.Tests
             foreach (bool keep in new[] { true, false })
             {
                 SetPreference(2, keep);
-                var cell = OpenFirstTrial(competId).Cell;
+                var cell = OpenFirstTrial(competId);
                 var facebook = Descendants(cell).OfType<Button>().Single(b => b.ImageSource is FileImageSource f && f.File == "Facebook.png");
                 OnLoop(() => facebook.SendClicked());
                 var share = Assert.IsType<ShareFacebookPage>(Top(Competitions));
