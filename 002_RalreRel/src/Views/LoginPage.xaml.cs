@@ -102,7 +102,7 @@ namespace RalreRel.Views
 			// page it stands for (the connect event came while the creation page was on top).
 			if (!NetViewModel.NeedClientCredentials())
 			{
-				if (PageToShowWhenConnected != null)
+				if (PageToShowWhenConnected != null && !Navigation.NavigationStack.Contains(PageToShowWhenConnected))
 					Navigation.InsertPageBefore(PageToShowWhenConnected, this);
 				await Navigation.PopAsync();
 			}
