@@ -217,6 +217,8 @@ namespace Android.Net
 
 		public static Uri Parse(string uriString) => new Uri(uriString);
 
+		public string Path => System.Uri.TryCreate(_text, UriKind.Absolute, out var uri) ? System.Uri.UnescapeDataString(uri.AbsolutePath) : null;
+
 		public string LastPathSegment => _text.Split('?', '#')[0].Split('/')[^1] is var last && last.Length > 0 ? last : null;
 
 		public override string ToString() => _text;

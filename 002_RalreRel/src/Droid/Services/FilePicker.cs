@@ -18,7 +18,7 @@ namespace RalreRel.Droid.Services
         static TaskCompletionSource<string> PickFileResult;
 
         /// <summary>
-        /// Gives the URI of the chosen file, or null when the user cancels.
+        /// Gives the path of the chosen file, or null when the user cancels.
         /// </summary>
         public Task<string> PickFile()
         {
@@ -34,7 +34,7 @@ namespace RalreRel.Droid.Services
 
         public static void OnFilePicked(Android.Net.Uri parUri)
         {
-            PickFileResult?.TrySetResult(parUri?.ToString());
+            PickFileResult?.TrySetResult(parUri?.Path);
         }
 
         public Task<bool> SaveFile(FileData fileToSave) => throw new NotSupportedException();
