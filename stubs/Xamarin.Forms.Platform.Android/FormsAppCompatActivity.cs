@@ -133,7 +133,12 @@ namespace Xamarin.Forms.Platform.Android
 			var now = _visible ? VisiblePages() : new List<Page>();
 			foreach (var page in now)
 				if (page is IPageContainer<Page> && Hooked.Add(page))
+				{
 					page.PropertyChanged += (s, e) => { if (e.PropertyName == "CurrentPage") Refresh(); };
+					// An animated pop hides the page's fragment before the animation ends, so while the page is still on the stack.
+					if (page is INavigationPageController navigation)
+						navigation.PopRequested += (s, e) => { if (e.Animated && _shown.Remove(e.Page)) e.Page.SendDisappearing(); };
+				}
 			var old = _shown;
 			_shown = now;
 			foreach (var page in old.Where(p => !now.Contains(p)))

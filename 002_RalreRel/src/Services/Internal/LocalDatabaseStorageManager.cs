@@ -23,8 +23,9 @@ namespace RalreRel.Services.Internal
             var localPath = GetDatabaseFilePath();
 
             // LiteDB connection string holding only the file name; LiteDB creates the file on
-            // first open.
-            Database = new LiteDB.LiteDatabase(string.Format("Filename={0}", localPath));
+            // first open. Empty strings are kept: the default mapper stores them as null, which
+            // the readers of an empty location or comment do not expect.
+            Database = new LiteDB.LiteDatabase(string.Format("Filename={0}", localPath), new LiteDB.BsonMapper { EmptyStringToNull = false });
         }
 
         private string GetDatabaseFilePath()
