@@ -87,6 +87,16 @@ namespace RalreRel.Tests
             return session;
         }
 
+        /// <summary>A competition's first trial put in the calendar from its detail page: the session made.</summary>
+        static OneSession AddCompetitionSession(string parCompetId)
+        {
+            AndroidHostRunner.NewIntent(new Intent().PutExtra("CompetId", parCompetId));
+            var competition = (CompetitionDetailViewModel)Top(1).BindingContext;
+            Run(() => competition.RequestAddOrRemoveTrialFromCalendar(competition.TrialViewModels.First()));
+            Run(() => Tab(1).PopToRootAsync());
+            return Run(() => Store.GetSessionsCreatedFromCompetition(parCompetId)).Single();
+        }
+
         static void RemoveAll(params OneSession[] parSessions)
         {
             foreach (var session in parSessions)
@@ -174,10 +184,7 @@ namespace RalreRel.Tests
             var training = new OneSession { title = Unique("Track "), sport = "Running", date = DateTime.Today.AddDays(5).AddHours(7), session_type = SessionType.Training,
                                             location = "Stadium", comment = "6 x 800 m", sections = { new OneSessionSection { properties = { ["Distance"] = "8" } } } };
             Run(() => Store.RequestAddNewSession(training));
-            AndroidHostRunner.NewIntent(new Intent().PutExtra("CompetId", competId));
-            var competition = (CompetitionDetailViewModel)Top(1).BindingContext;
-            Run(() => competition.RequestAddOrRemoveTrialFromCalendar(competition.TrialViewModels.First()));
-            Run(() => Tab(1).PopToRootAsync());
+            var compet = AddCompetitionSession(competId);
 
             SelectTab(CalendarTab);
             var detail = OpenDetail(CalendarTab, training);
@@ -189,7 +196,6 @@ namespace RalreRel.Tests
             Assert.False(Find<Button>(detail, "ButtonInfoSession").IsVisible);
             Run(() => Tab(CalendarTab).PopToRootAsync());
 
-            var compet = Listed(Top(CalendarTab)).Single(s => s.customProperties.GetValueOrDefault(SessionCustomProperties.CompetId) == competId);
             detail = OpenDetail(CalendarTab, compet);
             Tap(detail, "ButtonInfoSession");
             Assert.Same(Tab(1), Tabs.CurrentPage);
@@ -241,6 +247,104 @@ namespace RalreRel.Tests
             Assert.DoesNotContain(Listed(Top(CalendarTab)), s => s._id == session._id);
             Assert.Null(StoredByTitle(session.title));
             Assert.Null(EventOf(session));
+            SelectTab(1);
+        }
+
+        [Fact]
+        public void A_session_form_refuses_an_empty_title_or_a_date_on_the_other_side_of_now()
+        {
+            SelectTab(CalendarTab);
+            // The type popup closed without a choice opens no form
+            Tap(Top(CalendarTab).ToolbarItems[0]);
+            Pick("PossibleSportListView", i => true);
+            Run(() => TopPopup.SendBackgroundClick());
+            Assert.Null(TopPopup);
+            Assert.IsType<SessionListPage>(Top(CalendarTab));
+
+            var form = OpenAddSession(CalendarTab, "Swimming", SessionType.Training);
+            string title = Unique("Pool ");
+            FillCommon(form, "", DateTime.Today.AddDays(2));
+            Tap(form, "ButtonAddSession");
+            Assert.Equal(CallaDex.Localisation.ErrorFieldsValueNotValid, Find<Label>(form, "ErrorMessage").Text);
+            // The calendar takes coming sessions only
+            FillCommon(form, title, DateTime.Today.AddDays(-2));
+            Tap(form, "ButtonAddSession");
+            Assert.Equal(CallaDex.Localisation.ErrorFieldsValueNotValid, Find<Label>(form, "ErrorMessage").Text);
+            Assert.Same(form, Top(CalendarTab));
+            Assert.Null(StoredByTitle(title));
+            Run(() => Tab(CalendarTab).PopToRootAsync());
+            SelectTab(1);
+        }
+
+        [Fact]
+        public void Session_fields_are_added_through_their_popup_and_removed_and_an_empty_section_can_go()
+        {
+            SelectTab(CalendarTab);
+            var form = OpenAddSession(CalendarTab, "Running", SessionType.Training);
+            var first = Section(form, "SessionDetailCustomSectionListView", 0);
+            Tap(first, "ButtonAddSportParameter");
+            var offered = ((ChooseSportParameterViewModel)Assert.IsType<ChooseOneSportParameterPopUp>(TopPopup).BindingContext).SportParametersItems;
+            Assert.Equal(new[] { "Speed", "ElevationGain", "ElevationLoss" }, offered.Select(p => p.GetParameterName()));
+            Pick("SportParameterListView", i => ((RalreRel.Models.SportParams.ISportParameter)i).GetParameterName() == "Speed");
+            var distance = Find<StackLayout>(first, "SessionSportParametersLayout").Children.Cast<OneSportParamTextView>().First(v => v.GetSportParams().GetParameterName() == "Distance");
+            Raise(distance, "OnRemoveSportParameter_TapGestureEvent");
+
+            // A new section once the last one has fields; an empty one can be removed
+            Tap(form, "ButtonAddSection");
+            Assert.False(Find<Button>(form, "ButtonAddSection").IsEnabled);
+            Tap(Section(form, "SessionDetailCustomSectionListView", 1), "ButtonRemoveSection");
+            Assert.Single(Find<StackLayout>(form, "SessionDetailCustomSectionListView").Children);
+            Assert.True(Find<Button>(form, "ButtonAddSection").IsEnabled);
+
+            string title = Unique("Fartlek ");
+            FillCommon(form, title, DateTime.Today.AddDays(3));
+            Tap(form, "ButtonAddSession");
+            var stored = StoredByTitle(title);
+            Assert.Equal(new[] { "Duration", "Speed" }, stored.sections.Single().properties.Keys);
+            RemoveAll(stored);
+            SelectTab(1);
+        }
+
+        [Fact]
+        public void A_competition_session_registers_the_device_as_participant_and_its_deletion_unregisters_it()
+        {
+            string competId = CreateCompetition(CreateUser(), Unique("Canal race "));
+            var session = AddCompetitionSession(competId);
+            Assert.Equal(1, Fixture.Store.ParticipantCount(competId));
+            Assert.NotNull(EventOf(session));
+
+            SelectTab(CalendarTab);
+            Tap(OpenDetail(CalendarTab, session), "ButtonRemoveSession");
+            Tap(Top(CalendarTab), "ButtonConfirm");
+            Assert.Equal(0, Fixture.Store.ParticipantCount(competId));
+            Assert.Null(EventOf(session));
+            SelectTab(1);
+        }
+
+        [Fact]
+        public void Editing_a_past_session_touches_no_calendar_event_and_a_cleared_location_is_cleared_in_the_event()
+        {
+            var past = AddStored(Unique("Old ride "), DateTime.Now.AddDays(-3));
+            var coming = new OneSession { title = Unique("Club run "), sport = "Running", date = DateTime.Today.AddDays(4).AddHours(19), location = "Club" };
+            Run(() => Store.RequestAddNewSession(coming));
+            int events = Events.Count;
+
+            var history = OpenHistory();
+            Tap(OpenDetail(MoreTab, past), "ButtonEditSession");
+            FillCommon(Top(MoreTab), past.title, past.date, "Hills");
+            Tap(Top(MoreTab), "ButtonValidateEditSession");
+            Assert.Equal("Hills", StoredByTitle(past.title).location);
+            Assert.Equal(events, Events.Count);
+            Run(() => Tab(MoreTab).PopToRootAsync());
+
+            SelectTab(CalendarTab);
+            Tap(OpenDetail(CalendarTab, coming), "ButtonEditSession");
+            FillCommon(Top(CalendarTab), coming.title, coming.date, "");
+            Tap(Top(CalendarTab), "ButtonValidateEditSession");
+            Assert.Equal("", StoredByTitle(coming.title).location);
+            Assert.Equal("", (string)EventOf(coming).GetValueOrDefault("eventLocation", ""));
+            RemoveAll(past, coming);
+            Run(() => Tab(CalendarTab).PopToRootAsync());
             SelectTab(1);
         }
     }

@@ -85,8 +85,9 @@ namespace RalreRel.Views
             AddSportParamView(param2);
 
             // A missing start hour falls back to now, so an edited trial with no stored hour opens
-            // on the current time rather than a fixed date.
-            StartDateParameter = new DateAndHourParameter(SectionId, string.Empty, parTrial.trial_start_hour ?? DateTime.Now, DateAndHourTimeConstraint.FutureDate);
+            // on the current time rather than a fixed date. The stored hour is in UTC, the field
+            // shows and gives back local time.
+            StartDateParameter = new DateAndHourParameter(SectionId, string.Empty, parTrial.trial_start_hour?.ToLocalTime() ?? DateTime.Now, DateAndHourTimeConstraint.FutureDate);
             var param3 = new OneSportParamTextView(Localisation.SessionDate, StartDateParameter);
 
             AddSportParamView(param3);
