@@ -10,11 +10,28 @@ using Xunit;
 
 namespace RalreRel.Tests
 {
+    /// <summary>The forms of competitions and sessions: their fields and the popups' lists.</summary>
+    public abstract class FormTest : AppTest
+    {
+        protected FormTest(AppFixture parFixture) : base(parFixture) { }
+
+        /// <summary>The edit controls of a section, in order, by type.</summary>
+        protected static List<T> Fields<T>(SessionSectionView parSection) =>
+            Find<StackLayout>(parSection, "SessionSportParametersLayout").Children.Cast<OneSportParamTextView>().Select(v => v.GetFieldContentView()).OfType<T>().ToList();
+
+        /// <summary>Taps the first item that fits in a list of the top popup.</summary>
+        protected static void Pick(string parList, Func<object, bool> parItem) => OnLoop(() =>
+        {
+            var list = TopPopup.FindByName<ListView>(parList);
+            list.SelectedItem = list.ItemsSource.Cast<object>().First(parItem);
+        });
+    }
+
     /// <summary>
     /// Contributing competitions (jobs 21, 22): the form reached through the Competitions tab's +,
     /// behind the login gate; its trials, popups and file picker; the save on the backend.
     /// </summary>
-    public class ContributeTests : AppTest
+    public class ContributeTests : FormTest
     {
         public ContributeTests(AppFixture parFixture) : base(parFixture) { }
 
@@ -22,16 +39,6 @@ namespace RalreRel.Tests
 
         #region Form helpers
         static List<SessionSectionView> Sections(Page parPage, string parList) => Find<StackLayout>(parPage, parList).Children.Cast<SessionSectionView>().ToList();
-
-        /// <summary>The edit controls of a section, in order, by type.</summary>
-        static List<T> Fields<T>(SessionSectionView parSection) =>
-            Find<StackLayout>(parSection, "SessionSportParametersLayout").Children.Cast<OneSportParamTextView>().Select(v => v.GetFieldContentView()).OfType<T>().ToList();
-
-        static void Pick(string parList, Func<object, bool> parItem) => OnLoop(() =>
-        {
-            var list = TopPopup.FindByName<ListView>(parList);
-            list.SelectedItem = list.ItemsSource.Cast<object>().First(parItem);
-        });
 
         /// <summary>+ on the Competitions tab, through the login page.</summary>
         static AddOrEditCompetitionPage OpenFormAndLogIn((string Email, string Password, string Nickname) parUser)

@@ -15,7 +15,7 @@ namespace RalreRel.Tests
     /// The training calendar (jobs 23-28): sessions kept on the phone and, for future ones, in the
     /// device calendar; the Calendar tab and More → History lists; detail, edit and delete.
     /// </summary>
-    public class SessionTests : AppTest
+    public class SessionTests : FormTest
     {
         public SessionTests(AppFixture parFixture) : base(parFixture) { }
 
@@ -31,16 +31,7 @@ namespace RalreRel.Tests
 
         static List<OneSession> Listed(Page parPage) => ((SessionListViewModel)parPage.BindingContext).SessionItems.ToList();
 
-        static List<T> Fields<T>(SessionSectionView parSection) =>
-            Find<StackLayout>(parSection, "SessionSportParametersLayout").Children.Cast<OneSportParamTextView>().Select(v => v.GetFieldContentView()).OfType<T>().ToList();
-
         static SessionSectionView Section(Page parPage, string parList, int parIndex) => (SessionSectionView)Find<StackLayout>(parPage, parList).Children[parIndex];
-
-        static void Pick(string parList, Func<object, bool> parItem) => OnLoop(() =>
-        {
-            var list = TopPopup.FindByName<ListView>(parList);
-            list.SelectedItem = list.ItemsSource.Cast<object>().First(parItem);
-        });
 
         /// <summary>+ on a session list, then the sport and the session type.</summary>
         static AddOrEditSessionPage OpenAddSession(int parTab, string parSport, SessionType parType)
@@ -115,7 +106,7 @@ namespace RalreRel.Tests
             var past = AddStored(Unique("Old run "), DateTime.Now.AddDays(-2));
             SelectTab(CalendarTab);
             var list = Listed(Top(CalendarTab));
-            Assert.True(list.FindIndex(s => s._id == sooner._id) < list.FindIndex(s => s._id == later._id));
+            Assert.Equal(new[] { sooner._id, later._id }, list.Select(s => s._id).Where(i => i == sooner._id || i == later._id));
             Assert.DoesNotContain(list, s => s._id == past._id);
 
             // Added from another screen while the list shows: a pull brings it in
@@ -329,7 +320,7 @@ namespace RalreRel.Tests
             Run(() => Store.RequestAddNewSession(coming));
             int events = Events.Count;
 
-            var history = OpenHistory();
+            OpenHistory();
             Tap(OpenDetail(MoreTab, past), "ButtonEditSession");
             FillCommon(Top(MoreTab), past.title, past.date, "Hills");
             Tap(Top(MoreTab), "ButtonValidateEditSession");
@@ -342,7 +333,7 @@ namespace RalreRel.Tests
             FillCommon(Top(CalendarTab), coming.title, coming.date, "");
             Tap(Top(CalendarTab), "ButtonValidateEditSession");
             Assert.Equal("", StoredByTitle(coming.title).location);
-            Assert.Equal("", (string)EventOf(coming).GetValueOrDefault("eventLocation", ""));
+            Assert.Equal("", (string)EventOf(coming)["eventLocation"]);
             RemoveAll(past, coming);
             Run(() => Tab(CalendarTab).PopToRootAsync());
             SelectTab(1);
