@@ -1,6 +1,7 @@
 // Stands in for Android's main Looper (the UI thread's message queue), with a virtual clock: installed as the host thread's
 // SynchronizationContext, it runs posted work and async continuations on that thread; delayed work (Handler.PostDelayed,
 // Device.StartTimer) fires only when the host advances the clock. Exceptions of posted work (async void included) reach the caller.
+// The loop is not idle while an HTTP request of the process is in flight.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -25,6 +26,28 @@ namespace Stubs.Host
 		public int QuietMs { get; set; } = 50;
 		public int BusyQuietMs { get; set; } = 1000;
 		public int TimeoutMs { get; set; } = 30000;
+
+		static int _httpInFlight;
+
+		// HttpClient (System.Net.WebRequest included) tells its requests' start and stop to its diagnostic listener.
+		static MainLoop() => DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
+		{
+			if (listener.Name == "HttpHandlerDiagnosticListener")
+				listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
+				{
+					if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref _httpInFlight);
+					else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") { Interlocked.Decrement(ref _httpInFlight); lock (Current._lock) Monitor.PulseAll(Current._lock); }
+				}));
+		}));
+
+		sealed class Observer<T> : IObserver<T>
+		{
+			readonly Action<T> _next;
+			public Observer(Action<T> next) => _next = next;
+			public void OnNext(T value) => _next(value);
+			public void OnError(Exception error) { }
+			public void OnCompleted() { }
+		}
 
 		public static MainLoop Install() => (Current = new MainLoop()).Enter();
 
@@ -87,7 +110,7 @@ namespace Stubs.Host
 				lock (_lock)
 				{
 					if (_queue.Count == 0 && !Monitor.Wait(_lock, _asyncVoids > 0 ? BusyQuietMs : QuietMs)
-						&& done == null && ThreadPool.PendingWorkItemCount == 0)
+						&& done == null && ThreadPool.PendingWorkItemCount == 0 && _httpInFlight == 0)
 						return true;
 				}
 			}

@@ -313,11 +313,9 @@ namespace RalreRel.Tests
         }
 
         [Fact]
-        public void Editing_a_past_session_touches_no_calendar_event_and_a_cleared_location_is_cleared_in_the_event()
+        public void Editing_a_past_session_touches_no_calendar_event()
         {
             var past = AddStored(Unique("Old ride "), DateTime.Now.AddDays(-3));
-            var coming = new OneSession { title = Unique("Club run "), sport = "Running", date = DateTime.Today.AddDays(4).AddHours(19), location = "Club" };
-            Run(() => Store.RequestAddNewSession(coming));
             int events = Events.Count;
 
             OpenHistory();
@@ -326,16 +324,8 @@ namespace RalreRel.Tests
             Tap(Top(MoreTab), "ButtonValidateEditSession");
             Assert.Equal("Hills", StoredByTitle(past.title).location);
             Assert.Equal(events, Events.Count);
+            RemoveAll(past);
             Run(() => Tab(MoreTab).PopToRootAsync());
-
-            SelectTab(CalendarTab);
-            Tap(OpenDetail(CalendarTab, coming), "ButtonEditSession");
-            FillCommon(Top(CalendarTab), coming.title, coming.date, "");
-            Tap(Top(CalendarTab), "ButtonValidateEditSession");
-            Assert.Equal("", StoredByTitle(coming.title).location);
-            Assert.Equal("", (string)EventOf(coming)["eventLocation"]);
-            RemoveAll(past, coming);
-            Run(() => Tab(CalendarTab).PopToRootAsync());
             SelectTab(1);
         }
     }

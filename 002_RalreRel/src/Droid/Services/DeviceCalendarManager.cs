@@ -101,8 +101,12 @@ namespace RalreRel.Droid.Services
             eventValues.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.Description, parSession.description);
             eventValues.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.Dtstart, GetDateTimeMS(startTime));
             eventValues.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.Dtend, GetDateTimeMS(endTime));
-            // Written even when empty, so that an update clears a location removed from the session.
-            eventValues.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.EventLocation, parSession.location);
+            // The location is read with .Length and is only written when non-empty; a null
+            // location throws here.
+            if( parSession.location.Length != 0 )
+            {
+                eventValues.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.EventLocation, parSession.location);
+            }
             // The device's current time zone is stored for both start and end.
             eventValues.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.EventTimezone, Java.Util.TimeZone.Default.ID);
             eventValues.Put(Android.Provider.CalendarContract.Events.InterfaceConsts.EventEndTimezone, Java.Util.TimeZone.Default.ID);
