@@ -38,12 +38,6 @@ namespace RalreRel.Tests
             Tap(parLogin, "ButtonConnect");
         }
 
-        internal static void LogOut()
-        {
-            OnLoop(() => Get<NetworkConnectionManager>().RequestDisconnect());
-            SelectTab((int)EPageStackType.CompetitionList);
-        }
-
         /// <summary>More tab, then the menu entry of this action.</summary>
         internal static void ChooseMenu(MoreMenuAction parAction)
         {

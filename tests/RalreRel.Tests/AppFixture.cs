@@ -95,6 +95,15 @@ namespace RalreRel.Tests
 
         protected static T Get<T>() where T : class => DependencyService.Get<T>();
 
+        /// <summary>Logged out (as More → Disconnect does), every tab at its root, the Competitions tab shown.</summary>
+        protected static void LogOut()
+        {
+            OnLoop(() => Get<RalreRel.Services.NetworkConnectionManager>().RequestDisconnect());
+            foreach (var tab in Tabs.Children.Cast<NavigationPage>())
+                Run(() => tab.PopToRootAsync());
+            SelectTab(1);
+        }
+
         #region Backend data
         protected static int Counter;
         protected static string Unique(string parPrefix) => $"{parPrefix}{Interlocked.Increment(ref Counter)}{Environment.TickCount % 10000}";

@@ -63,7 +63,6 @@ namespace RalreRel.Tests
         protected static IEnumerable<Element> Descendants(Element parElement) =>
             ((IElementController)parElement).LogicalChildren.SelectMany(c => Descendants(c).Prepend(c));
 
-        protected static void LogOut() => OnLoop(() => Get<NetworkConnectionManager>().RequestDisconnect());
 
         protected static void Leave()
         {

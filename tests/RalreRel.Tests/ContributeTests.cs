@@ -98,11 +98,6 @@ namespace RalreRel.Tests
             }
         }
 
-        static void LogOut()
-        {
-            OnLoop(() => Get<NetworkConnectionManager>().RequestDisconnect());
-            Run(() => Tab(CompetTab).PopToRootAsync());
-        }
         #endregion
 
         [Fact]

@@ -32,13 +32,6 @@ namespace RalreRel.Tests
             Assert.IsType<FriendListPage>(Top(FriendsTab));
         }
 
-        static void LogOut()
-        {
-            Run(() => Tab(FriendsTab).PopToRootAsync());
-            OnLoop(() => Get<NetworkConnectionManager>().RequestDisconnect());
-            SelectTab((int)EPageStackType.CompetitionList);
-        }
-
         static List<OneFriendViewModel> Rows => Find<ListView>(Top(FriendsTab), "FriendListView").ItemsSource.Cast<OneFriendViewModel>().ToList();
 
         static FriendStatus? StatusOf((string Email, string Password, string Nickname) parUser) =>
