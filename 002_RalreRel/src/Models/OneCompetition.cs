@@ -116,7 +116,7 @@ namespace RalreRel.Models {
         public string trial_date_and_hour_formated {
             get {
                 if (trial_start_hour.HasValue) {
-                    DateTime date = trial_start_hour.Value;
+                    DateTime date = trial_start_hour.Value.ToLocalTime();
                     return RalreRel.Helpers.LocalisationHelper.FormatDateWithDayMonthHourAndMinutes(date);
                 }
                 return string.Empty;
