@@ -41,11 +41,17 @@ namespace RalreRel.Tests
         }
 
         [Fact]
-        public void Job36_the_start_up_message_shows_from_the_third_launch_and_lets_go_to_the_store()
+        public void Job36_the_start_up_message_shows_from_the_third_launch_again_three_launches_after_remind_me_later_and_lets_go_to_the_store()
         {
             Relaunch();
             while (TopPopup is not StartUpMessagePopUp)
                 Relaunch();
+            Raise(TopPopup, "ButtonRemindMeLater_Clicked");
+            Relaunch();
+            Relaunch();
+            Assert.Null(TopPopup);
+            Relaunch();
+            Assert.IsType<StartUpMessagePopUp>(TopPopup);
             Raise(TopPopup, "ButtonValidate_Clicked");
             Assert.Empty(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack);
             Assert.Contains(Recorder.OpenedUris, u => u.ToString() == CallaDex.Localisation.PlayStoreURL);
