@@ -201,16 +201,14 @@ namespace RalreRel.ViewModels
 
         private async Task RequestLoadTrialViewModels()
         {
-            List<OneTrialViewModel> trialViewModels = new List<OneTrialViewModel>();
-            foreach (OneTrial trial in CurrentCompetition.trials)
+            // The sessions and reminders are read once for all the trials
+            List<OneSession> sessions = (await DependencyService.Get<SessionDataStore>().GetSessionsCreatedFromCompetition(competition_id)).ToList();
+            List<Notification> notifications = (await CrossNotifications.Current.GetScheduledNotifications()).ToList();
+            TrialViewModels = CurrentCompetition.trials.Select(trial => new OneTrialViewModel(trial, CurrentCompetition.day_start)
             {
-                trialViewModels.Add(new OneTrialViewModel(trial, CurrentCompetition.day_start)
-                {
-                    IsAlreadyAddedToCalendar = await GetSessionForTrial(trial) != null,
-                    IsRegisteredToBeNoticed = await GetNotificationForTrial(trial) != null
-                });
-            }
-            TrialViewModels = trialViewModels;
+                IsAlreadyAddedToCalendar = SessionForTrial(sessions, trial) != null,
+                IsRegisteredToBeNoticed = NotificationForTrial(notifications, trial) != null
+            }).ToList();
             OnPropertyChanged("TrialViewModels");
         }
 
@@ -253,16 +251,20 @@ namespace RalreRel.ViewModels
             }
         }
 
-        private async Task<OneSession> GetSessionForTrial(OneTrial parTrial)
+        private async Task<OneSession> GetSessionForTrial(OneTrial parTrial) =>
+            SessionForTrial(await DependencyService.Get<SessionDataStore>().GetSessionsCreatedFromCompetition(competition_id), parTrial);
+
+        private static OneSession SessionForTrial(IEnumerable<OneSession> parSessions, OneTrial parTrial)
         {
-            IEnumerable<OneSession> sessions = await DependencyService.Get<SessionDataStore>().GetSessionsCreatedFromCompetition(competition_id);
-            return sessions.FirstOrDefault(x => x.customProperties.TryGetValue(SessionCustomProperties.TrialId, out string trialId) && trialId == parTrial._id);
+            return parSessions.FirstOrDefault(x => x.customProperties.TryGetValue(SessionCustomProperties.TrialId, out string trialId) && trialId == parTrial._id);
         }
 
-        private async Task<Notification> GetNotificationForTrial(OneTrial parTrial)
+        private async Task<Notification> GetNotificationForTrial(OneTrial parTrial) =>
+            NotificationForTrial(await CrossNotifications.Current.GetScheduledNotifications(), parTrial);
+
+        private Notification NotificationForTrial(IEnumerable<Notification> parNotifications, OneTrial parTrial)
         {
-            IEnumerable<Notification> notifications = await CrossNotifications.Current.GetScheduledNotifications();
-            return notifications.FirstOrDefault(x => x.Metadata.TryGetValue(NotificationParameters.NotificationCompetIdMetaDataKey, out string competId) && competId == competition_id
+            return parNotifications.FirstOrDefault(x => x.Metadata.TryGetValue(NotificationParameters.NotificationCompetIdMetaDataKey, out string competId) && competId == competition_id
                                                   && x.Metadata.TryGetValue(NotificationParameters.NotificationTrialIdMetaDataKey, out string trialId) && trialId == parTrial._id);
         }
 
