@@ -1,10 +1,12 @@
 // Stands in for Xamarin.Android's Android.Content (+ .PM, Android.Net.Uri, Android.Database.ICursor, Android.Provider.CalendarContract,
 // Android.Preferences): Context (StartActivity recorded and printed, system services), Intent with extras, BroadcastReceiver, an
-// in-memory calendar provider behind ContentResolver (rows in ContentResolver.Tables, seeded by the host), shared preferences in memory.
+// in-memory calendar provider behind ContentResolver (rows in ContentResolver.Tables, seeded by the host), shared preferences in a file of the data folder.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using Android.App;
 using Stubs.Host;
@@ -177,15 +179,28 @@ namespace Android.Content
 		void Apply();
 	}
 
-	// Edits are staged until Apply.
+	// Kept in a file of the host's data folder, as Android keeps them with the app's data; edits are staged until Apply, which writes it.
 	sealed class SharedPreferences : ISharedPreferences, ISharedPreferencesEditor
 	{
-		readonly Dictionary<string, object> _values = new Dictionary<string, object>(), _staged = new Dictionary<string, object>();
+		readonly string _file;
+		readonly Dictionary<string, string> _values, _staged = new Dictionary<string, string>();
 
-		public string GetString(string key, string defValue) => _values.TryGetValue(key, out var v) ? (string)v : defValue;
+		public SharedPreferences(string file)
+		{
+			_file = file;
+			_values = File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file)) : new Dictionary<string, string>();
+		}
+
+		public string GetString(string key, string defValue) => _values.TryGetValue(key, out var v) ? v : defValue;
 		public ISharedPreferencesEditor Edit() => this;
 		public ISharedPreferencesEditor PutString(string key, string value) { _staged[key] = value; return this; }
-		public void Apply() { foreach (var kv in _staged) _values[kv.Key] = kv.Value; _staged.Clear(); }
+		public void Apply()
+		{
+			foreach (var kv in _staged) _values[kv.Key] = kv.Value;
+			_staged.Clear();
+			Directory.CreateDirectory(Path.GetDirectoryName(_file));
+			File.WriteAllText(_file, JsonSerializer.Serialize(_values));
+		}
 	}
 }
 
@@ -203,8 +218,9 @@ namespace Android.Preferences
 {
 	public static class PreferenceManager
 	{
-		static readonly Android.Content.ISharedPreferences Default = new Android.Content.SharedPreferences();
-		public static Android.Content.ISharedPreferences GetDefaultSharedPreferences(Android.Content.Context context) => Default;
+		static Android.Content.ISharedPreferences _default;
+		public static Android.Content.ISharedPreferences GetDefaultSharedPreferences(Android.Content.Context context) =>
+			_default ??= new Android.Content.SharedPreferences(System.IO.Path.Combine(Stubs.Host.AndroidHostRunner.DataDir, "shared_prefs", "default.json"));
 	}
 }
 

@@ -1,8 +1,9 @@
 // Stands in for Android's side of the app process (the system, the launcher, ActivityThread, alarm and broadcast delivery): prepares
-// the data folder (HOME holding Documents/), locale and time zone, Application.Context, the calendar provider (one visible primary
+// the data folder (HOME holding Documents/), locale (and culture) and time zone, Application.Context, the calendar provider (one visible primary
 // calendar) and the main loop; launches an activity and plays its lifecycle as Android does; DescribeScreen tells what is on screen.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -32,14 +33,23 @@ namespace Stubs.Host
 				Environment.SetEnvironmentVariable("TZ", timeZone);
 				TimeZoneInfo.ClearCachedData();
 			}
+			SetLocale(locale);
+			Loop = MainLoop.Install();
+			Android.App.Application.Context = new Android.App.Application();
+			ContentResolver.Tables["calendars"] = new List<ContentValues> { new ContentValues { ["_id"] = 1, ["visible"] = 1, ["isPrimary"] = 1, ["calendar_displayName"] = "Host" } };
+		}
+
+		// The device locale (null: the one Java.Util.Locale.Default derives); as Android's runtime does at the app's start, it also
+		// becomes the process's current and UI culture, e.g. fr_FR gives fr-FR and the region FR.
+		public static void SetLocale(string locale)
+		{
 			if (locale != null)
 			{
 				var parts = locale.Split('_', '-');
 				Java.Util.Locale.Default = new Java.Util.Locale(parts[0], parts.Length > 1 ? parts[1] : "");
 			}
-			Loop = MainLoop.Install();
-			Android.App.Application.Context = new Android.App.Application();
-			ContentResolver.Tables["calendars"] = new List<ContentValues> { new ContentValues { ["_id"] = 1, ["visible"] = 1, ["isPrimary"] = 1, ["calendar_displayName"] = "Host" } };
+			var culture = new CultureInfo(Java.Util.Locale.Default.ToString().Replace('_', '-'));
+			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = culture;
 		}
 
 		public static TActivity Launch<TActivity>(string competId = null) where TActivity : Activity, new()

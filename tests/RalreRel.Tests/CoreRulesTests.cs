@@ -38,13 +38,11 @@ namespace RalreRel.Tests
         }
 
         [Fact]
-        public void Credentials_that_do_not_decrypt_give_an_empty_password()
+        public void Credentials_that_do_not_decrypt_make_the_loading_fail()
         {
             File.WriteAllText(CredentialsFile, "{\"email\":\"a@example.org\",\"password\":\"not encrypted\"}");
             var restarted = new WebRequestManager();
-            restarted.LoadLoginCredentials();
-            restarted.FillSavedLoginAndPassword(out string login, out string password);
-            Assert.Equal(("a@example.org", ""), (login, password));
+            Assert.ThrowsAny<Exception>(restarted.LoadLoginCredentials);
             restarted.DeleteLoginCredentials();
         }
 

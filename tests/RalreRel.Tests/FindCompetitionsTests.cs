@@ -1,4 +1,3 @@
-using System.Globalization;
 using CallaDex;
 using Newtonsoft.Json;
 using Plugin.Geolocator;
@@ -222,9 +221,7 @@ namespace RalreRel.Tests
             Compet(user, later, "Lille", "59", 50.629, 3.057, parDays: 2);
             Compet(user, soon, "Lille", "59", 50.629, 3.057, parDays: 0);
             // A device in France
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
-            CultureInfo.CurrentCulture.ClearCachedData();
+            AndroidHostRunner.SetLocale("fr_FR");
             try
             {
                 var page = OpenMore(MoreMenuAction.ShowNextCompetitions);
@@ -234,8 +231,7 @@ namespace RalreRel.Tests
             }
             finally
             {
-                CultureInfo.CurrentCulture = culture;
-                culture.ClearCachedData();
+                AndroidHostRunner.SetLocale("en_US");
                 CloseMore();
             }
         }

@@ -43,9 +43,13 @@ namespace RalreRel.Tests
         [Fact]
         public void Job36_the_start_up_message_shows_from_the_third_launch_again_three_launches_after_remind_me_later_and_lets_go_to_the_store()
         {
+            // As on a fresh install: the message first shows at the third launch
+            Get<RalreRel.Services.Internal.LocalDatabaseStorageManager>().DropCollection("StartUpMessage");
             Relaunch();
-            while (TopPopup is not StartUpMessagePopUp)
-                Relaunch();
+            Relaunch();
+            Assert.Null(TopPopup);
+            Relaunch();
+            Assert.IsType<StartUpMessagePopUp>(TopPopup);
             Raise(TopPopup, "ButtonRemindMeLater_Clicked");
             Relaunch();
             Relaunch();

@@ -24,21 +24,14 @@ namespace RalreRel.Helpers
         }
 
         /// <summary>
-        /// Gives "" for "" or for a text that does not decrypt.
+        /// Throws for a text that does not decrypt.
         /// </summary>
         public string DecryptString(string parEncrypted)
         {
-            try
+            using (Aes aes = Aes.Create())
             {
-                using (Aes aes = Aes.Create())
-                {
-                    aes.Key = Key;
-                    return Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(parEncrypted), Vector));
-                }
-            }
-            catch (Exception)
-            {
-                return string.Empty;
+                aes.Key = Key;
+                return Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(parEncrypted), Vector));
             }
         }
     }

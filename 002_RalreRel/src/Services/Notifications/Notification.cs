@@ -10,15 +10,11 @@ namespace RalreRel.Services.Notifications
     /// </summary>
     public class Notification
     {
-        public static string DefaultTitle { get; set; }
-
-        public static string DefaultSound { get; set; }
-
         public int Id { get; set; }
 
-        public string Title { get; set; } = DefaultTitle;
+        public string Title { get; set; }
 
-        public string Sound { get; set; } = DefaultSound;
+        public string Sound { get; set; }
 
         public string Message { get; set; }
 
@@ -30,9 +26,6 @@ namespace RalreRel.Services.Notifications
         public DateTime? Date { get; set; }
 
         public IDictionary<string, string> Metadata { get; set; } = new Dictionary<string, string>();
-
-        [JsonIgnore]
-        public bool IsScheduled => this.Date != null;
 
         /// <summary>
         /// Returns the scheduled date if set or the current local time
