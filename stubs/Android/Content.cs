@@ -4,9 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 using Android.App;
 using Stubs.Host;
@@ -185,11 +183,7 @@ namespace Android.Content
 		readonly string _file;
 		readonly Dictionary<string, string> _values, _staged = new Dictionary<string, string>();
 
-		public SharedPreferences(string file)
-		{
-			_file = file;
-			_values = File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file)) : new Dictionary<string, string>();
-		}
+		public SharedPreferences(string file) { _file = file; _values = KeyValueFile.Load(file); }
 
 		public string GetString(string key, string defValue) => _values.TryGetValue(key, out var v) ? v : defValue;
 		public ISharedPreferencesEditor Edit() => this;
@@ -198,8 +192,7 @@ namespace Android.Content
 		{
 			foreach (var kv in _staged) _values[kv.Key] = kv.Value;
 			_staged.Clear();
-			Directory.CreateDirectory(Path.GetDirectoryName(_file));
-			File.WriteAllText(_file, JsonSerializer.Serialize(_values));
+			KeyValueFile.Save(_file, _values);
 		}
 	}
 }

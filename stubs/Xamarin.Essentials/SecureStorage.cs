@@ -1,9 +1,8 @@
 // Stand-in for Xamarin.Essentials.SecureStorage: key/values kept in a JSON file in the app's data folder (SpecialFolder.Personal).
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
+using Stubs.Host;
 
 namespace Xamarin.Essentials
 {
@@ -14,24 +13,10 @@ namespace Xamarin.Essentials
 
         private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify), FileName);
 
-        private static Dictionary<string, string> Load()
-        {
-            string path = FilePath;
-            return File.Exists(path)
-                ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) ?? new Dictionary<string, string>()
-                : new Dictionary<string, string>();
-        }
-
-        private static void Save(Dictionary<string, string> values)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-            File.WriteAllText(FilePath, JsonConvert.SerializeObject(values));
-        }
-
         public static Task<string> GetAsync(string key)
         {
             lock (Lock)
-                return Task.FromResult(Load().TryGetValue(key, out string value) ? value : null);
+                return Task.FromResult(KeyValueFile.Load(FilePath).TryGetValue(key, out string value) ? value : null);
         }
 
         public static Task SetAsync(string key, string value)
@@ -40,9 +25,9 @@ namespace Xamarin.Essentials
                 throw new ArgumentNullException(nameof(value));
             lock (Lock)
             {
-                var values = Load();
+                var values = KeyValueFile.Load(FilePath);
                 values[key] = value;
-                Save(values);
+                KeyValueFile.Save(FilePath, values);
             }
             return Task.CompletedTask;
         }

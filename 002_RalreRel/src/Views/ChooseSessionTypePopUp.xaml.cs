@@ -23,18 +23,6 @@ namespace RalreRel.Views
             InitializeComponent();
         }
 
-        protected override bool OnBackButtonPressed()
-        {
-            //Si le bouton "retour" du téléphone est pressé, on ferme la popup
-            return base.OnBackButtonPressed();
-        }
-
-        protected override bool OnBackgroundClicked()
-        {
-            // Si le fond de la popup est pressé, on ferme la popup
-            return base.OnBackgroundClicked();
-        }
-
         private async void OnSessionTypeSelected(object parSender, SelectedItemChangedEventArgs parArgs)
         {
             if (parArgs.SelectedItem is ChooseSessionTypeViewModel.ChooseSessionTypeModelItem item)

@@ -22,18 +22,6 @@ namespace RalreRel.Views.SportParams
             InitializeComponent();
         }
 
-        protected override bool OnBackButtonPressed()
-        {
-            //Si le bouton "retour" du téléphone est pressé, on ferme la popup
-            return base.OnBackButtonPressed();
-        }
-
-        protected override bool OnBackgroundClicked()
-        {
-            // Si le fond de la popup est pressé, on ferme la popup
-            return base.OnBackgroundClicked();
-        }
-
         private async void OnCurrencySelected(object parSender, SelectedItemChangedEventArgs parArgs)
         {
             if (parArgs.SelectedItem is ChooseCurrencyViewModel.ChooseCurrencyItemViewModel item)
