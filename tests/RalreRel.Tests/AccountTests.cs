@@ -183,6 +183,8 @@ namespace RalreRel.Tests
             string nickname = Unique("renamed");
             Type(account, "EntryNickName", nickname);
             OnLoop(() => Find<Switch>(account, "SwitchGender").IsToggled = true);
+            // The password changed on another device: the token got at log-in still identifies the user
+            Assert.True(Send(HttpMethod.Post, "users/change_password", new { mail = user.Email, old_password = user.Password, new_password = "elsewhere1" }).Result.IsSuccessStatusCode);
             Tap(account, "ButtonUpdate");
             Assert.IsType<MoreMenuPage>(Top(More));
 

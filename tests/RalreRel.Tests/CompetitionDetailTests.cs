@@ -150,6 +150,8 @@ namespace RalreRel.Tests
                 {
                     openReport();
                     var report = Assert.IsType<ReportPage>(Top((int)EPageStackType.CompetitionList));
+                    Type(report, "ReasonEntry", new string('x', 301));   // pasted, too long: refused
+                    Assert.False(Find<Button>(report, "ButtonReport").IsEnabled);
                     Type(report, "ReasonEntry", "Not a race");
                     Tap(report, "ButtonReport");
                     Assert.Equal(expected, Recorder.Toasts.Last());

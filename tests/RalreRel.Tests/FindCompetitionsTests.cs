@@ -103,9 +103,9 @@ namespace RalreRel.Tests
             Assert.DoesNotContain(briancon, listed); // 58 km away
             Assert.Equal("GpsOk.png", ((FileImageSource)gpsIcon.Source).File);
 
-            // Within 5 s a second tap only empties the list
+            // Within 5 s a second tap keeps the list
             Raise(ListPage, "OnGpsLocalisationImageTapGestureEvent", gpsIcon);
-            Assert.Empty(Listed(ListPage));
+            Assert.Contains(gap, Listed(ListPage));
 
             Thread.Sleep(5100);
             CrossGeolocator.HostPosition = null;
@@ -115,6 +115,14 @@ namespace RalreRel.Tests
             Assert.Empty(Listed(ListPage));
             AndroidHostRunner.Loop.Advance(15000);
             Assert.Equal("GpsNotOk.png", ((FileImageSource)gpsIcon.Source).File);
+
+            // The GPS status polling, ended while the app is away, starts again when it comes back
+            AndroidHostRunner.Stop();
+            AndroidHostRunner.Loop.Advance(15000);
+            CrossGeolocator.HostPosition = new Position(44.56, 6.08);
+            AndroidHostRunner.Restart();
+            Assert.Equal("GpsOk.png", ((FileImageSource)gpsIcon.Source).File);
+            CrossGeolocator.HostPosition = null;
         }
 
         static IEnumerable<Element> Tree(Element parRoot) => new[] { parRoot }.Concat(((IElementController)parRoot).LogicalChildren.SelectMany(Tree));

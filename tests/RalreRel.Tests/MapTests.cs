@@ -130,8 +130,8 @@ namespace RalreRel.Tests
         public void A_gpx_1_0_route_loads_too_and_a_file_that_is_not_gpx_is_refused()
         {
             var user = CreateUser();
-            string competId = CreateHere(user, ("Running", "10"), ("Running", "21"));
-            AttachRoutes(user, competId, Gpx10, "<html><body>Route coming soon</body></html>");
+            string competId = CreateHere(user, ("Running", "10"), ("Running", "21"), ("Running", "42"));
+            AttachRoutes(user, competId, Gpx10, "<html><body>Route coming soon</body></html>", Gpx11.Replace("trk>", "rte>").Replace("<trkseg>", "").Replace("</trkseg>", "").Replace("trkpt", "rtept"));
             var page = OpenFromList(competId);
 
             SelectTrial(page, 0);
@@ -141,6 +141,13 @@ namespace RalreRel.Tests
 
             SelectTrial(page, 1);
             TapTrialButton(page, 1, "ButtonViewMap_Clicked");
+            Assert.False(((IMapRouteViewModel)ShownMap().BindingContext).CanShowMap);
+            Assert.Equal(HttpStatusCode.UnsupportedMediaType.TranslateHttpResultCode(), Recorder.Toasts.Last());
+            AndroidHostRunner.BackPress();
+
+            // A GPX file holding a route but no track has no line to show either
+            SelectTrial(page, 2);
+            TapTrialButton(page, 2, "ButtonViewMap_Clicked");
             Assert.False(((IMapRouteViewModel)ShownMap().BindingContext).CanShowMap);
             Assert.Equal(HttpStatusCode.UnsupportedMediaType.TranslateHttpResultCode(), Recorder.Toasts.Last());
             Leave();

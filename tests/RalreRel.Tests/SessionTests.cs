@@ -199,7 +199,9 @@ namespace RalreRel.Tests
         [Fact]
         public void Job27_editing_a_session_changes_it_and_its_calendar_event()
         {
-            var session = AddStored(Unique("Easy run "), DateTime.Today.AddDays(6).AddHours(7));
+            var session = new OneSession { title = Unique("Easy run "), sport = "Running", date = DateTime.Today.AddDays(6).AddHours(7), session_type = SessionType.Training,
+                                           sections = { new OneSessionSection { properties = { ["Duration"] = "93600000" } } } };   // 26 h
+            Run(() => Store.RequestAddNewSession(session));
             SelectTab(CalendarTab);
             var detail = OpenDetail(CalendarTab, session);
             Tap(detail, "ButtonEditSession");
@@ -212,7 +214,7 @@ namespace RalreRel.Tests
             Assert.Same(detail, Top(CalendarTab));
             Assert.Equal(title, Find<Label>(detail, "TitleLabel").Text);
             var stored = StoredByTitle(title);
-            Assert.Equal((when, "Forest"), (stored.date, stored.location));
+            Assert.Equal((when, "Forest", "93600000"), (stored.date, stored.location, stored.sections.Single().properties["Duration"]));
             var calendarEvent = EventOf(stored);
             Assert.Equal((title, "Forest", new DateTimeOffset(when).ToUnixTimeMilliseconds()), ((string)calendarEvent["title"], (string)calendarEvent["eventLocation"], (long)calendarEvent["dtstart"]));
             RemoveAll(stored);
@@ -261,6 +263,12 @@ namespace RalreRel.Tests
             FillCommon(form, title, DateTime.Today.AddDays(-2));
             Tap(form, "ButtonAddSession");
             Assert.Equal(CallaDex.Localisation.ErrorFieldsValueNotValid, Find<Label>(form, "ErrorMessage").Text);
+            // A distance that is no number
+            FillCommon(form, title, DateTime.Today.AddDays(2));
+            var distance = Fields<DistanceSportParameter>(Section(form, "SessionDetailCustomSectionListView", 0))[0];
+            OnLoop(() => Find<NumericalEntrySportParameter>(distance, "EntryValue").Text = "ten");
+            Tap(form, "ButtonAddSession");
+            Assert.Equal(CallaDex.Localisation.ErrorFieldsValueNotValid, Find<Label>(form, "ErrorMessage").Text);
             Assert.Same(form, Top(CalendarTab));
             Assert.Null(StoredByTitle(title));
             Run(() => Tab(CalendarTab).PopToRootAsync());
@@ -293,6 +301,17 @@ namespace RalreRel.Tests
             var stored = StoredByTitle(title);
             Assert.Equal(new[] { "Duration", "Speed" }, stored.sections.Single().properties.Keys);
             RemoveAll(stored);
+
+            // The only section emptied, then removed: a new one can still be added
+            form = OpenAddSession(CalendarTab, "Running", SessionType.Training);
+            first = Section(form, "SessionDetailCustomSectionListView", 0);
+            foreach (var field in Find<StackLayout>(first, "SessionSportParametersLayout").Children.ToList())
+                Raise(field, "OnRemoveSportParameter_TapGestureEvent");
+            Assert.False(Find<Button>(form, "ButtonAddSection").IsEnabled);
+            Tap(first, "ButtonRemoveSection");
+            Assert.Empty(Find<StackLayout>(form, "SessionDetailCustomSectionListView").Children);
+            Assert.True(Find<Button>(form, "ButtonAddSection").IsEnabled);
+            Run(() => Tab(CalendarTab).PopToRootAsync());
             SelectTab(1);
         }
 

@@ -91,7 +91,7 @@ namespace RalreRel.Models {
         public string sport { get; set; } = string.Empty;
         /// <summary>
         /// Nullable yet defaults to MinValue, so HasValue is true unless null is assigned
-        /// explicitly, and MinValue is then formatted as a real date.
+        /// explicitly; MinValue is then not shown as a date.
         /// </summary>
         public DateTime? trial_start_hour { get; set; } = DateTime.MinValue;
         public string trial_name { get; set; } = string.Empty;
@@ -115,7 +115,7 @@ namespace RalreRel.Models {
         [JsonIgnore]
         public string trial_date_and_hour_formated {
             get {
-                if (trial_start_hour.HasValue) {
+                if (trial_start_hour.HasValue && trial_start_hour.Value != DateTime.MinValue) {
                     DateTime date = trial_start_hour.Value.ToLocalTime();
                     return RalreRel.Helpers.LocalisationHelper.FormatDateWithDayMonthHourAndMinutes(date);
                 }

@@ -102,9 +102,10 @@ namespace RalreRel.Services
         {
             if (CancelTimerRefreshGPSStatus)
             {
-                // The flag is reset here so that a later enable does not start a timer that stops
-                // itself at once.
+                // The flags are reset here so that a later enable starts a new timer that does not
+                // stop itself at once.
                 CancelTimerRefreshGPSStatus = false;
+                IsTimerRunning = false;
                 return false;
             }
             GeoLocationService tmpGeoLocationService = DependencyService.Get<GeoLocationService>();

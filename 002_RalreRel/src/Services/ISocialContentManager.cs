@@ -43,7 +43,18 @@ namespace RalreRel.Services
 
             LoginAndCallFunctionOnSuccess(async (parAccount) =>
             {
-                await ShareMessageAndUrlOnFacebookUsingAccount(parAccount, parText, Localisation.PlayStoreURL);
+                try
+                {
+                    await ShareMessageAndUrlOnFacebookUsingAccount(parAccount, parText, Localisation.PlayStoreURL);
+                }
+                catch (Exception ex)
+                {
+                    // A post that cannot be sent, e.g. without network, is told like a server that
+                    // cannot be reached, and another share can start.
+                    Console.WriteLine("Failed to post on Facebook {0}", ex.Message);
+                    DependencyService.Get<IToastManager>().LongAlert(HttpStatusCodeHelper.TranslateHttpResultCode(HttpStatusCode.ServiceUnavailable));
+                    IsSharingData = false;
+                }
             });
         }
 

@@ -28,7 +28,7 @@ namespace RalreRel.Services
         public MapLoaderManager()
         {
             LastRequest = string.Empty;
-            LastRequestResult = (HttpStatusCode.OK, null);
+            LastRequestResult = (HttpStatusCode.BadRequest, null);
         }
 
         /// <summary>
@@ -114,6 +114,13 @@ namespace RalreRel.Services
             if(tmpUri != null)
             {
                 (tmpStatusCode, tmpDatas) = ParseGpxDataFromFile(tmpUri);
+            }
+
+            // A GPX file without a track segment (only waypoints or routes) holds no line to show.
+            if(tmpDatas != null && (tmpDatas.Tracks.Count == 0 || tmpDatas.Tracks[0].Segments.Count == 0))
+            {
+                tmpDatas = null;
+                tmpStatusCode = HttpStatusCode.UnsupportedMediaType;
             }
 
             if(tmpDatas != null)

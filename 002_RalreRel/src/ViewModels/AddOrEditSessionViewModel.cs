@@ -171,10 +171,11 @@ namespace RalreRel.ViewModels
 			bool bHaveSucceeded = false;
 			(bHaveSucceeded, errorMessage) = await sessionDataStore.RequestValidateEditedSession(parSession);
 
-			// Unlike adding, an edit failure is only logged to the console, with no toast.
+			// As when adding, an edit failure is told by toast.
 			if (!bHaveSucceeded)
 			{
 				System.Console.WriteLine(String.Format("Failed to update session, error message is {0}", errorMessage));
+				DependencyService.Get<IToastManager>().LongAlert(errorMessage);
 			}
 		}
 	}

@@ -216,21 +216,20 @@ namespace RalreRel.ViewModels
 
         public async Task RequestFindCompetitionsForCurrentLocation()
         {
-            DependencyService.Get<LocationDataStore>().RequestClearLocations();
-            OnPropertyChanged(nameof(LocationsItems));
-
-            DependencyService.Get<CompetitionDataStore>().RequestClearCompetitions();
-            OnPropertyChanged(nameof(CompetitionItems));
-
-
             // GPS lookups are throttled to one per DelayMinBetwenRequestOnPositionInSec (5 s).
-            // Both lists are cleared above even when this check skips the lookup, so a call within
-            // 5 s of the last one leaves the screen empty.
+            // Both lists are cleared only when the lookup runs, so a call within 5 s of the last
+            // one keeps the results shown.
             if( (DateTime.Now - LastRequestOnPosition).TotalSeconds > DelayMinBetwenRequestOnPositionInSec )
             {
                 GeoLocationService geoService = DependencyService.Get<GeoLocationService>();
                 if (!geoService.IsBusy)
                 {
+                    DependencyService.Get<LocationDataStore>().RequestClearLocations();
+                    OnPropertyChanged(nameof(LocationsItems));
+
+                    DependencyService.Get<CompetitionDataStore>().RequestClearCompetitions();
+                    OnPropertyChanged(nameof(CompetitionItems));
+
                     // The stamp is set before awaiting the position, so a second call in the next
                     // 5 s is skipped even while the first lookup is still running.
                     LastRequestOnPosition = DateTime.Now ;

@@ -270,6 +270,11 @@ namespace RalreRel.Views
 
                 OnSessionSectionContentChanged(lastOneSectionView);
             }
+            else if (isLastInList)
+            {
+                // No section is left, so a new one can be added
+                ButtonAddSection.IsEnabled = true;
+            }
         }
         async void ButtonValidateEditSession_Clicked(object parSender, EventArgs parArgs)
         {

@@ -22,6 +22,13 @@ namespace RalreRel.Views
             {
                 VisualElement parent = (VisualElement)view.Parent;
 
+                // A holder right above the view is found at once, with no offset added.
+                if (parent is IHintContainerHolder)
+                {
+                    outHintContainerFound = (IHintContainerHolder)parent;
+                    parent = null;
+                }
+
                 while (parent != null)
                 {
                     x += parent.X;

@@ -44,7 +44,7 @@ namespace RalreRel.Views
         {
             // A longer value is rejected by restoring the previous text; the assignment raises
             // TextChanged again, which then passes and refreshes the button.
-            if (parArgs.NewTextValue.Length > NbMaxCharAllowed)
+            if (parArgs.NewTextValue != null && parArgs.NewTextValue.Length > NbMaxCharAllowed)
             {
                 ReasonEntry.Text = parArgs.OldTextValue;
             }

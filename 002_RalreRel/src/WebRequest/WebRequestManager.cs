@@ -158,8 +158,8 @@ namespace RalreRel.WebRequest
 
         public bool HasValidAuthToken()
         {
-            // The token lives in ClientHandler.Credentials, but the handler is never passed to
-            // Client, so this only reports whether a token request succeeded since the last reset.
+            // The token is kept in ClientHandler.Credentials and sent in the Authorization header,
+            // so this reports whether a token request succeeded since the last reset.
             return ClientHandler.Credentials != null;
         }
 
@@ -239,6 +239,8 @@ namespace RalreRel.WebRequest
 
             // Set up login/password for this particular request
             ClientHandler.Credentials = LoginPasswordCredential;
+            NetworkCredential loginPassword = (NetworkCredential)LoginPasswordCredential;
+            SetClientCredentials(loginPassword.UserName, loginPassword.Password, null, false);
 
             string getUrl = $"{UrlForWebRequest}auth_token";
 
@@ -260,9 +262,10 @@ namespace RalreRel.WebRequest
                 {
                     AuthTokenResult authTokenResult = JsonConvert.DeserializeObject<AuthTokenResult>(jsonRead);
 
-                    // The token is stored with an empty password, matching the "token:" form used
-                    // in the Authorization header.
+                    // The token is stored with an empty password, matching the "token:" form it
+                    // takes in the Authorization header.
                     ClientHandler.Credentials = new NetworkCredential(authTokenResult.token, string.Empty);
+                    SetClientCredentials(loginPassword.UserName, loginPassword.Password, authTokenResult.token, false);
                     LocalUserId = authTokenResult.user_id;
 
                     // Save login/password ifN
@@ -618,8 +621,8 @@ namespace RalreRel.WebRequest
                 string jsonRead = string.Empty;
 
                 // Accents are removed and the text is upper-cased, so "Évian" is sent as "EVIAN".
-                // The value is placed in the query string without URL-encoding.
-                string searchFilter = StringHelper.RemoveDiacritics(parLocationName).ToUpper();
+                // The value is URL-encoded in the query string.
+                string searchFilter = Uri.EscapeDataString(StringHelper.RemoveDiacritics(parLocationName).ToUpper());
                 string filtersAsArgument = string.Empty;
                 if ((parFilters != null) && (parFilters.Count > 0))
                 {

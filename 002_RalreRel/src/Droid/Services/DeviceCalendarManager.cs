@@ -60,14 +60,12 @@ namespace RalreRel.Droid.Services
                         managedCursor = contentResolver.Query(CalendarContract.Calendars.ContentUri, calendarsProjection, "visible = 1", null, CalendarContract.Calendars.InterfaceConsts.Id + " ASC");
 
                     }
-                    // The cursor is only closed inside this branch, so when the fallback query
-                    // also returns nothing it stays open.
                     if (managedCursor.Count != 0)
                     {
                         managedCursor.MoveToFirst();
                         CalendarId = managedCursor.GetInt(managedCursor.GetColumnIndex(calendarsProjection[0]));
-                        managedCursor.Close();
                     }
+                    managedCursor.Close();
                 }
             }
             catch (Exception e)

@@ -146,9 +146,7 @@ namespace RalreRel.Models.SportParams
             {
                 DurationSportParameter lFieldView = (DurationSportParameter)lOneView.GetFieldContentView();
                 TimeSpan lTimeSpan = lFieldView.GetViewValue();
-                // Days are not added back in, so a span of 24 hours or more from the view loses
-                // whole days.
-                Value = (lTimeSpan.Hours * 3600 * 1000) + (lTimeSpan.Minutes * 60 * 1000) + (lTimeSpan.Seconds * 1000) + lTimeSpan.Milliseconds;
+                Value = (lTimeSpan.Days * 24 * 3600 * 1000) + (lTimeSpan.Hours * 3600 * 1000) + (lTimeSpan.Minutes * 60 * 1000) + (lTimeSpan.Seconds * 1000) + lTimeSpan.Milliseconds;
             }
         }
 

@@ -17,7 +17,7 @@ namespace RalreRel.ViewModels.SportParams {
             // Keyed by English currency name, so cultures sharing a currency collapse to one entry
             // and the list comes out in alphabetical name order.
             SortedDictionary<string, string> symbol_name_map = new SortedDictionary<string, string>();
-            foreach (CultureInfo culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures)) {
+            foreach (CultureInfo culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures)) {
                 // The invariant culture is skipped before building a RegionInfo from it.
                 if (!culture.Equals(CultureInfo.InvariantCulture)) {
                     RegionInfo region = new RegionInfo(culture.Name);

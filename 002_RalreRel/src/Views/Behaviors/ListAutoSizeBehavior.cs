@@ -111,7 +111,8 @@ namespace RalreRel.Views.Behaviors
                 var parentLayout = parent as VisualElement;
                 if (parentLayout != null)
                 {
-                    double parentLayoutHeightMax = parentLayout.Y + parentLayout.Height;
+                    // The list's Y is relative to its parent, so the parent's bottom is its Height.
+                    double parentLayoutHeightMax = parentLayout.Height;
                     double thisListViewHeightMax = _ListView.Y + TheoricalHeightRequest;
                     double height = TheoricalHeightRequest;
                     // For example, a parent with Y 0 and Height 600, and the list at Y 100 with
@@ -136,7 +137,9 @@ namespace RalreRel.Views.Behaviors
             // are measured.
             var cell = (Cell)itemTemplate.CreateContent();
             cell.BindingContext = item;
-            var height = cell.RenderHeight;
+            // Outside a list a cell's RenderHeight is only the default height, so a view cell's
+            // content is measured.
+            var height = cell is ViewCell viewCell ? viewCell.View.Measure(_ListView.Width, double.PositiveInfinity).Request.Height : cell.RenderHeight;
 
             // Round a fractional height up to the next whole unit
             var diff = height % 1;

@@ -14,7 +14,7 @@ namespace RalreRel.Views.Converters
         public object Convert(object parValue, Type parTargetType, object parParameter, CultureInfo parCulture)
         {
             if (parValue == null)
-                return true;
+                return false;
             return ((IList) parValue).Count != 0;
         }
 

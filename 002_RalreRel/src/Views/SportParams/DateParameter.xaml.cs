@@ -62,8 +62,7 @@ namespace RalreRel.Views.SportParams
         /// <returns>Valeur</returns>
         public DateTime GetDateTime()
         {
-            // Only the day is kept; the time is fixed at noon local time, so the comparisons below
-            // depend on the time of day.
+            // Only the day is kept; the time is fixed at noon local time.
             return new DateTime(DatePicker.Date.Year, DatePicker.Date.Month, DatePicker.Date.Day, 12, 0, 0, DateTimeKind.Local);
         }
 
@@ -78,13 +77,12 @@ namespace RalreRel.Views.SportParams
             switch (DateConstraint)
             {
                 case DateAndHourTimeConstraint.FutureDate:
-                    // Today counts as future only until noon, after which today's date fails this
-                    // check.
-                    return compareDate >= DateTime.Now;
+                    // Days are compared, so today counts as future whatever the time.
+                    return compareDate.Date >= DateTime.Today;
 
                 case DateAndHourTimeConstraint.PastDate:
-                    // Today counts as past only from noon onwards.
-                    return compareDate < DateTime.Now;
+                    // Today counts as past too.
+                    return compareDate.Date <= DateTime.Today;
             }
 
             // Any other constraint accepts every date.

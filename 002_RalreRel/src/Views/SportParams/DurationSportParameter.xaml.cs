@@ -56,7 +56,7 @@ namespace RalreRel.Views.SportParams {
             return timeSpan;
         }
         public void SetViewValue(TimeSpan parDuration) {
-            EntryHours.Text = parDuration.Hours.ToString();
+            EntryHours.Text = ((int)parDuration.TotalHours).ToString();
             EntryMinutes.Text = parDuration.Minutes.ToString();
             EntrySecond.Text = parDuration.Seconds.ToString();
             EntryMilliSecond.Text = parDuration.Milliseconds.ToString();

@@ -99,12 +99,14 @@ namespace RalreRel.Views.SportParams
         {
             try
             {
-                // Validity rests only on whether the getter throws; a parse exception means
-                // invalid.
+                // A whole number is valid when the getter does not throw; GetViewValueAsFloat
+                // gives 0 for text that neither culture reads, so its two parses are tried here.
                 if (!FloatAllowed)
                     GetViewValueAsInt();
-                else
-                    GetViewValueAsFloat();
+                else if (Text != null && Text.Length > 0 &&
+                         !Single.TryParse(Text, NumberStyles.Float, CultureInfo.CurrentCulture, out float _) &&
+                         !Single.TryParse(Text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float _))
+                    return false;
 
                 return true;
             }

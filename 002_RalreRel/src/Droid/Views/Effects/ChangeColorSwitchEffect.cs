@@ -40,10 +40,9 @@ namespace RalreRel.Droid.Views.Effects
                 // The handler is attached before the first tint, and OnDetached removes it again
                 // so the effect does not keep the control alive.
                 toggleSwitch.CheckedChange += OnCheckedChange;
-                toggleSwitch.TrackDrawable.SetColorFilter(_falseColorDarker.ToAndroid(), PorterDuff.Mode.Multiply);
-                // Both drawables start with the OFF colours, whatever the switch's initial state;
-                // the ON colours only appear after the first toggle.
-                toggleSwitch.ThumbDrawable.SetColorFilter(_falseColor.ToAndroid(), PorterDuff.Mode.Multiply);
+                // Both drawables start with the colours of the switch's initial state.
+                toggleSwitch.TrackDrawable.SetColorFilter((toggleSwitch.Checked ? _trueColorDarker : _falseColorDarker).ToAndroid(), PorterDuff.Mode.Multiply);
+                toggleSwitch.ThumbDrawable.SetColorFilter((toggleSwitch.Checked ? _trueColor : _falseColor).ToAndroid(), PorterDuff.Mode.Multiply);
             }
         }
 
