@@ -39,4 +39,3 @@ namespace RalreRel.Droid {
         }
     }
 }
-#pragma warning restore 1591

@@ -7,14 +7,14 @@ using Xamarin.Forms.Xaml;
 namespace RalreRel.Views.SportParams
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class PickerParameters : Picker, IViewSportParameter
+    public partial class PickerParameter : Picker, IViewSportParameter
     {
         public int SessionSectionId { get; private set; }
         public string SportParameterName { get; private set; }
 
         private List<KeyValuePair<string, object>> AllowedValueAndObjectList;
 
-        public PickerParameters(int parSessionSectionId, string parSportParameterName, List<KeyValuePair<string, object>> parAllowedValueAndObjectList)
+        public PickerParameter(int parSessionSectionId, string parSportParameterName, List<KeyValuePair<string, object>> parAllowedValueAndObjectList)
         {
             InitializeComponent();
 

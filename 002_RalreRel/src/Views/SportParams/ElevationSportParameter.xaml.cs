@@ -1,10 +1,11 @@
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 
 namespace RalreRel.Views.SportParams
 {
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class ElevationSportParameter : global::Xamarin.Forms.Grid, IViewSportParameter
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ElevationSportParameter : Grid, IViewSportParameter
     {
         /// <summary>
         /// Section this row belongs to; the update message is sent using this id, so it is fixed at
@@ -22,7 +23,7 @@ namespace RalreRel.Views.SportParams
             // Applied before SetViewValue so the initial text is already held to whole numbers.
             EntryValue.SetFloatForbidden();
             this.SetViewValue(parElevation);
-            this.LabelDistanceUnit.Text = RalreRel.Helpers.LocalisationHelper.GetElevationUnitTranslated();
+            this.LabelElevationUnit.Text = RalreRel.Helpers.LocalisationHelper.GetElevationUnitTranslated();
 
             // Subscribed last, so setting the initial value never triggers an update message.
             EntryValue.Unfocused += EntryValue_Unfocused;
