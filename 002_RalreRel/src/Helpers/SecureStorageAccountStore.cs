@@ -13,8 +13,7 @@ namespace RalreRel.Helpers
         {
             // Loads every account for the service, drops any with the same username, then appends,
             // so a save replaces rather than duplicates.
-            var accounts = await FindAccountsForServiceAsync(serviceId);
-            var accountList = accounts;
+            var accountList = await FindAccountsForServiceAsync(serviceId);
 
             accountList.RemoveAll(a => a.Username == account.Username);
             accountList.Add(account);

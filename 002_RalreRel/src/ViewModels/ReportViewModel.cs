@@ -44,13 +44,11 @@ namespace RalreRel.ViewModels
             {
                 case ReportType.Competition:
                     CompetitionDataStore competitionDataStore = DependencyService.Get<CompetitionDataStore>();
-                    var resultCodeForCompetition = await competitionDataStore.RequestReportCompetition(ReportedObjectId, parReason);
-                    internalResultCode = resultCodeForCompetition;
+                    internalResultCode = await competitionDataStore.RequestReportCompetition(ReportedObjectId, parReason);
                     break;
                 case ReportType.Comment:
                     CommentDataStore commentDataStore = DependencyService.Get<CommentDataStore>();
-                    var resultCodeForComment = await commentDataStore.RequestReportComment(ReportedObjectId, parReason);
-                    internalResultCode = resultCodeForComment;
+                    internalResultCode = await commentDataStore.RequestReportComment(ReportedObjectId, parReason);
                     break;
             }
             string strItemError = string.Empty;

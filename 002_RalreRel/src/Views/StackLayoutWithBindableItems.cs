@@ -67,7 +67,7 @@ namespace RalreRel.Views
                     {
                         view.BindingContext = newItem;
                     }
-                    Children.Add((View)view);
+                    Children.Add(view);
                 }
             }
         }

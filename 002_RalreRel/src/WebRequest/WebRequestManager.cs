@@ -245,14 +245,10 @@ namespace RalreRel.WebRequest
             string getUrl = $"{UrlForWebRequest}auth_token";
 
             HttpStatusCode    lHttpStatusCode = HttpStatusCode.ServiceUnavailable;
-            string            result          = string.Empty;
 
         	// Execution
             string jsonRead;
 			(lHttpStatusCode, jsonRead) = await ExecuteGET(getUrl);
-
-            // Deserialize Jsonstring into simple struct   
-		    string dummyJsonRead = string.Empty;
 
             // A 2xx status alone is not enough: the body must also deserialize, or the status is
             // replaced by NotAcceptable below.

@@ -20,7 +20,6 @@ namespace RalreRel.Droid.Services
     {
         public SocialContentManager() : base()
         {
-            Context ctx = CrossCurrentActivity.Current.Activity;
         }
 
 

@@ -36,7 +36,7 @@ namespace RalreRel.Views.SportParams
 			// nothing.
 			if (IsViewValueValid())
 			{
-				SportParamUpdateMessage.SendMessageFromSessionSectionIdIFN((IViewSportParameter)this);
+				SportParamUpdateMessage.SendMessageFromSessionSectionIdIFN(this);
 			}
 		}
 
