@@ -90,10 +90,10 @@ namespace RalreRel
         private void SetMainPage()
         {
             CompetListPage = new CompetitionListPage();
-            RootNavigationPages = new List<NavigationPage>(4);
+            RootNavigationPages = new List<NavigationPage>((int)EPageStackType.__LENGTH__);
             // A list built with capacity 4 still has Count 0, so the indexed assignments below
             // would throw. Filling it with four nulls makes slots 0 to 3 addressable.
-            RootNavigationPages.AddRange(Enumerable.Repeat(default(NavigationPage), 4));
+            RootNavigationPages.AddRange(Enumerable.Repeat(default(NavigationPage), (int)EPageStackType.__LENGTH__));
             // Each slot is indexed by its EPageStackType value, and the tabs are added in slot
             // order. OnTabbedPageChanged depends on this, because it casts a tab's position back
             // to EPageStackType.
@@ -117,7 +117,7 @@ namespace RalreRel
             // The resource lookups need InitializeComponent to have run first, and the cast throws
             // if a key is absent.
             var mainTabbedPage = new TabbedPage { BackgroundColor = (Color)Application.Current.Resources["BackgroundScreen"], BarTextColor = (Color)Application.Current.Resources["TitleTextColor"] };
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < (int)EPageStackType.__LENGTH__; i++)
             {
                 mainTabbedPage.Children.Add(RootNavigationPages[i]);
             }
@@ -149,7 +149,7 @@ namespace RalreRel
 
         private async void NetworkConnectionManager_ConnectEvent(object parSender)
         {
-            for (int currentStackIndex = 0; currentStackIndex < 4; currentStackIndex++)
+            for (int currentStackIndex = 0; currentStackIndex < (int)EPageStackType.__LENGTH__; currentStackIndex++)
             {
                 NavigationPage currentNavigationPage = RootNavigationPages[currentStackIndex];
                 if (currentNavigationPage != null)
@@ -172,7 +172,7 @@ namespace RalreRel
 
         private async Task CleanStackOnDisconnectEvent()
         {
-            for (int currentStackIndex = 0; currentStackIndex < 4; currentStackIndex++)
+            for (int currentStackIndex = 0; currentStackIndex < (int)EPageStackType.__LENGTH__; currentStackIndex++)
             {
                 NavigationPage currentNavigationPage = RootNavigationPages[currentStackIndex];
                 if (currentNavigationPage != null)
@@ -255,7 +255,7 @@ namespace RalreRel
             networkConnectionManager.DisconnectEvent += NetworkConnectionManager_OnDisconnectEvent;
             
             // Subscribe to message to show a competition detail
-            MessagingCenter.Subscribe<IGenericMessageSender, string>(this, "ShowCompetDetails", OnRequestShowCompetDetails);
+            MessagingCenter.Subscribe<IGenericMessageSender, string>(this, MessagingSystemConstants.MessageShowCompetDetail, OnRequestShowCompetDetails);
         }
         protected override async void OnResume()
         {
@@ -277,13 +277,13 @@ namespace RalreRel
             networkConnectionManager.DisconnectEvent += NetworkConnectionManager_OnDisconnectEvent;
             
             // Subscribe to message to show a competition detail
-            MessagingCenter.Subscribe<IGenericMessageSender, string>(this, "ShowCompetDetails", OnRequestShowCompetDetails);
+            MessagingCenter.Subscribe<IGenericMessageSender, string>(this, MessagingSystemConstants.MessageShowCompetDetail, OnRequestShowCompetDetails);
         }
 
         protected override async void OnSleep()
         {
             // Unsubscribe to the messages
-            MessagingCenter.Unsubscribe<IGenericMessageSender, string>(this, "ShowCompetDetails");
+            MessagingCenter.Unsubscribe<IGenericMessageSender, string>(this, MessagingSystemConstants.MessageShowCompetDetail);
             
             // unsubscribe from network connection manager event
             NetworkConnectionManager networkConnectionManager = DependencyService.Get<NetworkConnectionManager>();

@@ -98,7 +98,7 @@ namespace RalreRel.Droid
 
 		private async Task<bool> RequestShowCompetScreenFromIntentIFN(Intent parIntent)
 		{
-			string competId = parIntent.GetStringExtra("CompetId");
+			string competId = parIntent.GetStringExtra(NotificationParameters.NotificationCompetIdMetaDataKey);
 			// A missing or empty CompetId means no competition screen is opened and false is
 			// returned.
 			if (competId != null && competId.Length > 0)

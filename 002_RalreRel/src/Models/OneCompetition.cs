@@ -102,7 +102,7 @@ namespace RalreRel.Models {
                 {
                     // Only a non-null "RouteMap" entry produces a URL; it is appended directly to
                     // the base address.
-                    bool contains_map = attached_files.TryGetValue("RouteMap", out string map_entry);
+                    bool contains_map = attached_files.TryGetValue(SportParams.RouteMap.ParameterName, out string map_entry);
                     if (contains_map && map_entry != null )
                     {
                         return string.Format("{0}{1}", Environment.GetEnvironmentVariable("RALREREL_STATIC_URL") ?? "https://sportapp.example/", map_entry );

@@ -33,9 +33,9 @@ namespace RalreRel.Services
         {
             // The public entry point only passes CompetitionParticipantsRequestParameters, so this
             // cast matches it.
-            var sportParameters = parParams as CompetitionParticipantsRequestParameters;
+            var tmpParams = parParams as CompetitionParticipantsRequestParameters;
 
-            var retrievedCompetitions = await WebRequest.CompetitionRequest.GetAllCompetitionWithLatestParticipants(sportParameters.PageToGet);
+            var retrievedCompetitions = await WebRequest.CompetitionRequest.GetAllCompetitionWithLatestParticipants(tmpParams.PageToGet);
             return retrievedCompetitions;
         }
 

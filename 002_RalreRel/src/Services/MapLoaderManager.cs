@@ -37,8 +37,8 @@ namespace RalreRel.Services
         /// </summary>
         public static (HttpStatusCode, GpsData) ParseGpxDataFromFile(Uri parFileName)
         {
-            Gpx10Serializer tmpGxp10Serializer = new Gpx10Serializer();
-            Gpx11Serializer tmpGxp11Serializer = new Gpx11Serializer();
+            Gpx10Serializer tmpGpx10Serializer = new Gpx10Serializer();
+            Gpx11Serializer tmpGpx11Serializer = new Gpx11Serializer();
             GpsData tmpDatas = null;
             HttpStatusCode tmpStatusCode = FileHelper.GetFileContent(parFileName, out string tmpFileContent);
             if(HttpStatusCodeHelper.IsSuccessStatusCode(tmpStatusCode))
@@ -51,9 +51,9 @@ namespace RalreRel.Services
                 tmpStatusCode = HttpStatusCode.UnsupportedMediaType;
                 try
                 {
-                    if(tmpGxp10Serializer.CanDeSerialize(tmpStreamWrapper))
+                    if(tmpGpx10Serializer.CanDeSerialize(tmpStreamWrapper))
                     {
-                        tmpDatas = tmpGxp10Serializer.DeSerialize(tmpStreamWrapper);
+                        tmpDatas = tmpGpx10Serializer.DeSerialize(tmpStreamWrapper);
                         if (tmpDatas != null)
                             tmpStatusCode = HttpStatusCode.OK;
                     }
@@ -72,9 +72,9 @@ namespace RalreRel.Services
                         // or moved the first one.
                         tmpMemStream = new MemoryStream(bytes);
                         tmpStreamWrapper = new StreamWrapper(tmpMemStream);
-                        if(tmpGxp11Serializer.CanDeSerialize(tmpStreamWrapper))
+                        if(tmpGpx11Serializer.CanDeSerialize(tmpStreamWrapper))
                         {
-                            tmpDatas = tmpGxp11Serializer.DeSerialize(tmpStreamWrapper);
+                            tmpDatas = tmpGpx11Serializer.DeSerialize(tmpStreamWrapper);
                             if (tmpDatas != null)
                                 tmpStatusCode = HttpStatusCode.OK;
                         }
@@ -151,8 +151,7 @@ namespace RalreRel.Services
             // An empty name is rejected without touching the cache.
             if(parMapFileName.Length == 0)
             {
-                var tmpErrorReturn = (HttpStatusCode.BadRequest, (LineString)null);
-                return tmpErrorReturn;
+                return (HttpStatusCode.BadRequest, null);
             }
 
             var tmpResult = await Task.Run(() => 

@@ -57,14 +57,12 @@ namespace RalreRel.Services
             string errorMessage = string.Empty;
             // Stays -1 for a session dated now or earlier, because no calendar event is created
             // for it, and -1 is then stored as its calendarEventId.
-            long lastSessionId = -1;
-            // We save calendarEventId of the previously saved Session
-            // in DB, if it's inferior to now, there's no reminder set for this event
+            long calendarEventId = -1;
             if(parSession.date > DateTime.Now)
             {
                 // Add entry to mobile's calendar linked to Runs'
                 IDeviceCalendarManager deviceCalendarManager = DependencyService.Get<IDeviceCalendarManager>();
-                (isSuccess, errorMessage, lastSessionId) = await deviceCalendarManager.AddEvent(parSession);
+                (isSuccess, errorMessage, calendarEventId) = await deviceCalendarManager.AddEvent(parSession);
             }
             else
             {
@@ -72,7 +70,7 @@ namespace RalreRel.Services
             }
             
             // Set before Insert so the stored document carries the calendar link.
-            parSession.calendarEventId = lastSessionId; 
+            parSession.calendarEventId = calendarEventId; 
 
             // We save locally even if we didn't succeed to add entry in mobile's calendar
             SessionCollection.Insert(parSession);
@@ -80,7 +78,7 @@ namespace RalreRel.Services
 
             // Competition sign-up only follows a successful calendar step; a past-dated session
             // skips the calendar and counts as success.
-            if(isSuccess && parSession.session_type == SessionType.Competition && parSession.customProperties.TryGetValue("CompetId", out string competIdFound))
+            if(isSuccess && parSession.session_type == SessionType.Competition && parSession.customProperties.TryGetValue(SessionCustomProperties.CompetId, out string competIdFound))
             {
                 CompetitionParticipantsDataStore competitionParticipantsDataStore = DependencyService.Get<CompetitionParticipantsDataStore>();
                 await competitionParticipantsDataStore.RequestRegisterAsCompetParticipant(competIdFound);
@@ -126,7 +124,7 @@ namespace RalreRel.Services
             (isSuccess, errorMessage) = await deviceCalendarManager.RemoveEvent(parSession);
 
 
-            if(isSuccess && parSession.session_type == SessionType.Competition && parSession.customProperties.TryGetValue("CompetId", out string competIdFound))
+            if(isSuccess && parSession.session_type == SessionType.Competition && parSession.customProperties.TryGetValue(SessionCustomProperties.CompetId, out string competIdFound))
             {
                 CompetitionParticipantsDataStore competitionParticipantsDataStore = DependencyService.Get<CompetitionParticipantsDataStore>();
                 await competitionParticipantsDataStore.RequestUnregisterAsCompetParticipant(competIdFound);
@@ -200,7 +198,7 @@ namespace RalreRel.Services
             SetIsBusy(true);
 
             var entitiesResultset = await Task.Run( () => 
-                SessionCollection.Find(x=>x.date > DateTime.Now && x.customProperties["CompetId"] == parCompetId )
+                SessionCollection.Find(x=>x.date > DateTime.Now && x.customProperties[SessionCustomProperties.CompetId] == parCompetId )
             );
             
             SetIsBusy(false);

@@ -115,17 +115,17 @@ namespace RalreRel.Services
             if(sportsPreferenceVersion != null && sportsPreferenceVersion == CurrentSportsPreferenceNameVersion)
             {
                 // Get user preferences
-                var sportNamesFromPreview = preferencesManager.GetPreference<List<string>>(LastChoosenSportsPreferenceName);
+                var sportNamesFromPreferences = preferencesManager.GetPreference<List<string>>(LastChoosenSportsPreferenceName);
 
-                if(sportNamesFromPreview != null)
+                if(sportNamesFromPreferences != null)
                 {
                     // Grows capacity once up front instead of on each Add.
-                    if(LastChoosenSports.Capacity < sportNamesFromPreview.Count)
+                    if(LastChoosenSports.Capacity < sportNamesFromPreferences.Count)
                     {
-                        LastChoosenSports.Capacity = sportNamesFromPreview.Count;
+                        LastChoosenSports.Capacity = sportNamesFromPreferences.Count;
                     }
 
-                    foreach(var oneSportName in sportNamesFromPreview)
+                    foreach(var oneSportName in sportNamesFromPreferences)
                     {
                         var oneSport = GetSportByName(oneSportName);
                         // Names no longer in the configuration are dropped without notice.

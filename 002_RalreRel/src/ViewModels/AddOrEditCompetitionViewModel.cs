@@ -75,7 +75,7 @@ namespace RalreRel.ViewModels
 		{
 			CompetitionDataStore competitionDataStore = DependencyService.Get<CompetitionDataStore>();
 
-			(HttpStatusCode httpStatusCode, string dataIfReist) = await competitionDataStore.RequestAddCompetition(parCompetition);
+			(HttpStatusCode httpStatusCode, string competId) = await competitionDataStore.RequestAddCompetition(parCompetition);
 
 			// A toast is shown only on success; on failure the caller gets the status code and
 			// data to report itself.
@@ -94,7 +94,7 @@ namespace RalreRel.ViewModels
 				toastManager.LongAlert(infoMessageAfterSending);
 			}
 
-			return (httpStatusCode, dataIfReist);
+			return (httpStatusCode, competId);
 		}
 
 		/// <summary>
@@ -104,7 +104,7 @@ namespace RalreRel.ViewModels
 		{
 			CompetitionDataStore competitionDataStore = DependencyService.Get<CompetitionDataStore>();
 
-			(HttpStatusCode httpStatusCode, string dataIfReist) = await competitionDataStore.RequestUpdateCompetition(parCompetition);
+			(HttpStatusCode httpStatusCode, string competId) = await competitionDataStore.RequestUpdateCompetition(parCompetition);
 
 			if (HttpStatusCodeHelper.IsSuccessStatusCode(httpStatusCode))
 			{
@@ -119,7 +119,7 @@ namespace RalreRel.ViewModels
 				toastManager.LongAlert(infoMessageAfterSending);
 			}
 
-			return (httpStatusCode, dataIfReist);
+			return (httpStatusCode, competId);
 		}
 	}
 }

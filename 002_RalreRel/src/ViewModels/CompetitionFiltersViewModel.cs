@@ -56,15 +56,15 @@ namespace RalreRel.ViewModels
 			this.SportItems = new List<CompetitionFiltersViewModelItem>();
 
 			SportDataStore sportDatastore = DependencyService.Get<SportDataStore>();
-			IEnumerable<OneSportConfiguration> friendlyNames = sportDatastore.GetSports();
+			IEnumerable<OneSportConfiguration> sports = sportDatastore.GetSports();
 
-			List<OneSportConfiguration> previouslySelectedSportNames = sportDatastore.LastChoosenSports;
+			List<OneSportConfiguration> previouslySelectedSports = sportDatastore.LastChoosenSports;
 
-			foreach(OneSportConfiguration sport in friendlyNames)
+			foreach(OneSportConfiguration sport in sports)
 			{
 				// Initial selection restores the sports chosen last time; Contains compares sport
 				// objects, not names.
-				bool bIsSelected = previouslySelectedSportNames.Contains(sport);
+				bool bIsSelected = previouslySelectedSports.Contains(sport);
 				this.SportItems.Add(new CompetitionFiltersViewModelItem(sport, bIsSelected));
 			}
 		}
@@ -73,13 +73,13 @@ namespace RalreRel.ViewModels
 		{
 			// Shared across all selected sports so the helper can see what earlier sports already
 			// added.
-			HashSet<string> currentSessionTypes = new HashSet<string>();
+			HashSet<string> processedProperties = new HashSet<string>();
 			List<( ISportParameter, SportParameterFilter)> serverSportParameterFilters = new List<( ISportParameter, SportParameterFilter)>();
 			foreach (CompetitionFiltersViewModelItem sportItem in this.SportItems)
 			{
 				if (sportItem.IsSelected)
 				{
-					SportGenericPropertiesHelper.CreateSportParamFilterForSport(sportItem.Sport, currentSessionTypes, false, serverSportParameterFilters);
+					SportGenericPropertiesHelper.CreateSportParamFilterForSport(sportItem.Sport, processedProperties, false, serverSportParameterFilters);
 				}
 			}
 
@@ -110,10 +110,10 @@ namespace RalreRel.ViewModels
 		/// </summary>
 		public void ResetFilters()
 		{
-			this.FilterSearchRadius = 50f;
+			this.FilterSearchRadius = CompetitionFilterConstants.DefaultSearchRadiusInKm;
 
 			PreferencesManager preferencesManager = DependencyService.Get<PreferencesManager>();
-			preferencesManager.RemoveAllPreferencesStartingWith("CompetFilters/");
+			preferencesManager.RemoveAllPreferencesStartingWith(CompetitionFilterConstants.PreferenceSearchFilterPrefix);
 
 			foreach (CompetitionFiltersViewModelItem sportItem in this.SportItems)
 			{

@@ -29,7 +29,7 @@ namespace RalreRel.ViewModels
             MainMenuItems = new ObservableRangeCollection<MainMenuViewModelItem>();
             // Six null placeholders are added first so the entries can be assigned by index in a
             // fixed order.
-            MainMenuItems.AddRange(Enumerable.Repeat<MainMenuViewModelItem>(null, 6));
+            MainMenuItems.AddRange(Enumerable.Repeat<MainMenuViewModelItem>(null, (int)MoreMenuAction.StartNeedConnectionIndex));
             MainMenuItems[0] = new MainMenuViewModelItem { Action = MoreMenuAction.ShowHistory, Icon = "BackTime", Text = CallaDex.Localisation.History };
             MainMenuItems[1] = new MainMenuViewModelItem { Action = MoreMenuAction.ShowNextCompetitions, Icon = "EndTime", Text = CallaDex.Localisation.CompetsSoon };
             MainMenuItems[2] = new MainMenuViewModelItem { Action = MoreMenuAction.ShowLastCompetitionRegistrations, Icon = "Checked", Text = CallaDex.Localisation.LastRegistrations };
@@ -49,18 +49,18 @@ namespace RalreRel.ViewModels
             {
                 // When credentials are needed, everything past the six fixed entries is trimmed,
                 // dropping the account and logout items.
-                while (MainMenuItems.Count > 6)
+                while (MainMenuItems.Count > (int)MoreMenuAction.StartNeedConnectionIndex)
                 {
-                    MainMenuItems.RemoveAt(6);
+                    MainMenuItems.RemoveAt((int)MoreMenuAction.StartNeedConnectionIndex);
                 }
             }
             else
             {
-                if (MainMenuItems.Count <= 6)
+                if (MainMenuItems.Count <= (int)MoreMenuAction.StartNeedConnectionIndex)
                 {
                     // Pads the list to exactly eight slots; with six items this adds two nulls
                     // that are then filled by index.
-                    MainMenuItems.AddRange(Enumerable.Repeat<MainMenuViewModelItem>(null, 8 - MainMenuItems.Count));
+                    MainMenuItems.AddRange(Enumerable.Repeat<MainMenuViewModelItem>(null, (int)MoreMenuAction.__LENGTH__ - MainMenuItems.Count));
                     MainMenuItems[6] = new MainMenuViewModelItem { Action = MoreMenuAction.ShowAccountInfos, Icon = "Info", Text = CallaDex.Localisation.UpdateUserAccount };
                     MainMenuItems[7] = new MainMenuViewModelItem { Action = MoreMenuAction.Disconnect, Icon = "Unplugged", Text = CallaDex.Localisation.MenuDisconnect };
                 }

@@ -35,7 +35,7 @@ namespace RalreRel.ViewModels
         bool InternalIsRegisteredToBeNoticed;
         bool InternalIsAlreadyAddedToCalendar;
 
-        HttpStatusCode LastRequestedTrialRoutePath;
+        HttpStatusCode LastTrialRouteRequestResult;
 
         public LineString RoutePath { get; private set; }
 
@@ -47,7 +47,7 @@ namespace RalreRel.ViewModels
             InternalIsAlreadyAddedToCalendar = false;
 
             // Unused marks the route as never requested, so the first LoadMapIFN call fetches it.
-            LastRequestedTrialRoutePath = HttpStatusCode.Unused;
+            LastTrialRouteRequestResult = HttpStatusCode.Unused;
 
             DateTime _referenceHour = parDateStartCompet;
 
@@ -125,15 +125,15 @@ namespace RalreRel.ViewModels
             {
                 if (RoutePath.IsEmpty())
                 {
-                    if (LastRequestedTrialRoutePath == HttpStatusCode.Unused ||
-                        LastRequestedTrialRoutePath == HttpStatusCode.GatewayTimeout ||
-                        LastRequestedTrialRoutePath == HttpStatusCode.RequestTimeout)
+                    if (LastTrialRouteRequestResult == HttpStatusCode.Unused ||
+                        LastTrialRouteRequestResult == HttpStatusCode.GatewayTimeout ||
+                        LastTrialRouteRequestResult == HttpStatusCode.RequestTimeout)
                     {
                         MapLoaderManager _crtMapReader = DependencyService.Get<MapLoaderManager>();
 
                         (HttpStatusCode, LineString) _map = await _crtMapReader.LoadMap(trial.trial_route_filename);
 
-                        LastRequestedTrialRoutePath = _map.Item1;
+                        LastTrialRouteRequestResult = _map.Item1;
 
                         // The path is kept only on a success status with a non-null line.
                         // Otherwise it stays empty and CanShowMap stays false.
@@ -147,16 +147,16 @@ namespace RalreRel.ViewModels
                     }
                 }
 
-                if (!LastRequestedTrialRoutePath.IsSuccessStatusCode())
+                if (!LastTrialRouteRequestResult.IsSuccessStatusCode())
                 {
                     string _errMsg = string.Empty;
 
                     // A 404 gets the file-not-found message with the numeric code, for example
                     // 404. Any other failure gets the generic translation.
-                    if (LastRequestedTrialRoutePath == HttpStatusCode.NotFound)
-                        _errMsg = String.Format(Localisation.ErrorFileNotFoundServer, (int)LastRequestedTrialRoutePath);
+                    if (LastTrialRouteRequestResult == HttpStatusCode.NotFound)
+                        _errMsg = String.Format(Localisation.ErrorFileNotFoundServer, (int)LastTrialRouteRequestResult);
                     else
-                        _errMsg = LastRequestedTrialRoutePath.TranslateHttpResultCode();
+                        _errMsg = LastTrialRouteRequestResult.TranslateHttpResultCode();
 
                     IToastManager _manager = DependencyService.Get<IToastManager>();
                     _manager.LongAlert(_errMsg);

@@ -19,7 +19,7 @@ namespace RalreRel.ViewModels
         {
             get
             {
-                return LocalisationHelper.GetMetricSystemToUse() == "mile";
+                return LocalisationHelper.GetMetricSystemToUse() == LocalisationHelper.MileUnit;
             }
             set
             {
@@ -28,13 +28,13 @@ namespace RalreRel.ViewModels
                 string current = LocalisationHelper.GetMetricSystemToUse();
                 if (value)
                 {
-                    if (current != "mile")
-                        LocalisationHelper.SetMetricSystemToUse("mile");
+                    if (current != LocalisationHelper.MileUnit)
+                        LocalisationHelper.SetMetricSystemToUse(LocalisationHelper.MileUnit);
                 }
                 else
                 {
-                    if (current != "metre")
-                        LocalisationHelper.SetMetricSystemToUse("metre");
+                    if (current != LocalisationHelper.MetreUnit)
+                        LocalisationHelper.SetMetricSystemToUse(LocalisationHelper.MetreUnit);
                 }
             }
         }

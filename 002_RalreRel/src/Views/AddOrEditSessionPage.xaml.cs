@@ -154,7 +154,7 @@ namespace RalreRel.Views
         {
             // This is true once any section fails. It is negated on return, so the method returns
             // true only when every section passes.
-            bool retsearchresult = false;
+            bool wasOneValueInvalid = false;
 
             // Every child is cast to SessionSectionView. Only that type is ever added to these two
             // layouts.
@@ -163,15 +163,15 @@ namespace RalreRel.Views
                 // The non-short-circuit |= calls ValidateSectionProperties on every section, even
                 // after one has failed. For example, with results (ok, fail, ok) all three are
                 // called and the method returns false.
-                retsearchresult |= !sectionView.ValidateSectionProperties();
+                wasOneValueInvalid |= !sectionView.ValidateSectionProperties();
             }
 
             foreach (SessionSectionView sectionView in SessionDetailCustomSectionListView.Children)
             {
-                retsearchresult |= !sectionView.ValidateSectionProperties();
+                wasOneValueInvalid |= !sectionView.ValidateSectionProperties();
             }
 
-            return !retsearchresult;
+            return !wasOneValueInvalid;
         }
 
         async void ButtonAddSession_Clicked(object parSender, EventArgs parArgs)
@@ -186,17 +186,17 @@ namespace RalreRel.Views
             }
 
             //create first the session based on common fields
-            string SessionTitle = TitleParameters.Text;
+            string sessionTitle = TitleParameters.Text;
             // The fields are read only after ValidateAllFields has passed for every section,
             // including the common one.
-            DateTime SessionDate = DateParameters.GetDateTime();
+            DateTime sessionDate = DateParameters.GetDateTime();
             string sessionLocation = LocationParameters.Text;
             string sessionComment = CommentParameters.Text;
 
-            OneSession oneSession = new OneSession { title = SessionTitle,
+            OneSession oneSession = new OneSession { title = sessionTitle,
                                                      description = sessionComment,
                                                      sport = ViewModel.sport.name,
-                                                     date = SessionDate,
+                                                     date = sessionDate,
                                                      session_type = ViewModel.SessionType,
                                                      location = sessionLocation,
                                                      comment = sessionComment };

@@ -63,10 +63,10 @@ namespace RalreRel.Views
 
             // Subscriptions are added on every appearance and removed in OnDisappearing, so each
             // message reaches this page only once while it is visible.
-            MessagingCenter.Subscribe<TrialDetailViewCell>(this, "TrialBeNoticed_Clicked", OnTrialBeNoticedClicked);
-            MessagingCenter.Subscribe<TrialDetailViewCell>(this, "TrialAddToCalendar_Clicked", OnTrialAddOrRemoveFromCalendarClicked);
-            MessagingCenter.Subscribe<TrialDetailViewCell>(this, "TrialAddToFacebook_Clicked", OnTrialAddToFacebookClicked);
-            MessagingCenter.Subscribe<TrialDetailViewCell>(this, "TrialViewMap_Clicked", OnTrialViewMapClicked);
+            MessagingCenter.Subscribe<TrialDetailViewCell>(this, TrialDetailViewCell.MessageBeNoticedClicked, OnTrialBeNoticedClicked);
+            MessagingCenter.Subscribe<TrialDetailViewCell>(this, TrialDetailViewCell.MessageAddToCalendarClicked, OnTrialAddOrRemoveFromCalendarClicked);
+            MessagingCenter.Subscribe<TrialDetailViewCell>(this, TrialDetailViewCell.MessageAddToFacebookClicked, OnTrialAddToFacebookClicked);
+            MessagingCenter.Subscribe<TrialDetailViewCell>(this, TrialDetailViewCell.MessageViewMapClicked, OnTrialViewMapClicked);
         }
 
         /// <summary>
@@ -76,10 +76,10 @@ namespace RalreRel.Views
         protected override void OnDisappearing()
         {
             // Remove any potential subscriber to avoid any side-effect.
-            MessagingCenter.Unsubscribe<TrialDetailViewCell>(this, "TrialViewMap_Clicked");
-            MessagingCenter.Unsubscribe<TrialDetailViewCell>(this, "TrialAddToFacebook_Clicked");
-            MessagingCenter.Unsubscribe<TrialDetailViewCell>(this, "TrialAddToCalendar_Clicked");
-            MessagingCenter.Unsubscribe<TrialDetailViewCell>(this, "TrialBeNoticed_Clicked");
+            MessagingCenter.Unsubscribe<TrialDetailViewCell>(this, TrialDetailViewCell.MessageViewMapClicked);
+            MessagingCenter.Unsubscribe<TrialDetailViewCell>(this, TrialDetailViewCell.MessageAddToFacebookClicked);
+            MessagingCenter.Unsubscribe<TrialDetailViewCell>(this, TrialDetailViewCell.MessageAddToCalendarClicked);
+            MessagingCenter.Unsubscribe<TrialDetailViewCell>(this, TrialDetailViewCell.MessageBeNoticedClicked);
 
             base.OnDisappearing();
         }

@@ -41,7 +41,7 @@ namespace RalreRel.Views
 
             this.InitialSearchRadius = ViewModel.FilterSearchRadius;
 
-            this.RadiusSearchParameters = new Views.SportParams.DistanceSportParameter(-1, String.Empty, this.InitialSearchRadius);
+            this.RadiusSearchParameters = new Views.SportParams.DistanceSportParameter(SessionSectionId.InvalidSectionId, String.Empty, this.InitialSearchRadius);
             Views.SportParams.OneSportParamTextView viewRadiusParam = new Views.SportParams.OneSportParamTextView(Localisation.CompetRadiusSearch, this.RadiusSearchParameters);
             this.CommonFiltersListView.Children.Add(viewRadiusParam);
 
@@ -71,8 +71,8 @@ namespace RalreRel.Views
             }
 			this.SportParameterFilterAndViewList.Clear();
 
-            var newSportParamsFilter1 = this.ViewModel.CreateSportParamsFilterFromSelectedSports();
-            foreach((ISportParameter Param, SportParameterFilter Filter) newFilter in newSportParamsFilter1)
+            var newSportParamsFilters = this.ViewModel.CreateSportParamsFilterFromSelectedSports();
+            foreach((ISportParameter Param, SportParameterFilter Filter) newFilter in newSportParamsFilters)
             {
                 bool isFilterForNewParamFound = false;
                 for(int i = 0; i < oldParamFilterView.Count; i++)
@@ -94,7 +94,7 @@ namespace RalreRel.Views
                             currentParamFilterView.Param.UpdateViewFromCurrentParamValue(currentParamFilterView.View);
                         }
 
-                        this.SportParameterFilterAndViewList.Add((currentParamFilterView.Param, currentParamFilterView.Filter, currentParamFilterView.View));
+                        this.SportParameterFilterAndViewList.Add(currentParamFilterView);
 
                         // Removing while indexing is only valid because the loop breaks straight
                         // after.
@@ -107,7 +107,7 @@ namespace RalreRel.Views
                 {
                     newFilter.Param.CanRemoveParameterInEditMode = false;
 
-                    View viewParam = newFilter.Param.CreateViewToEditParam(-1, newFilter.Filter.FilterFormatedForInterface);
+                    View viewParam = newFilter.Param.CreateViewToEditParam(SessionSectionId.InvalidSectionId, newFilter.Filter.FilterFormatedForInterface);
                     this.SportParameterFilterAndViewList.Add((newFilter.Param, newFilter.Filter, viewParam));
                     this.SpecificFiltersListView.Children.Add(viewParam);
                 }

@@ -121,9 +121,9 @@ namespace RalreRel.Views
             {
                 // A single vertex gives a zero-size box, so it gets a wider margin to avoid
                 // zooming in to a point.
-                double nbKmToShow = 1;
+                double nbKmToShow = NbKilometersToShowAroundPath;
                 if (PathOnMap.Vertices.Count == 1)
-                    nbKmToShow = 4;
+                    nbKmToShow = NbKilometersToShowAroundPoint;
                 BoundingBox boxSpatialCoordinates = PathOnMap.BoundingBox;
                 Point minPointSpatialCoordinates = RalreRel.Helpers.DistanceHelper.AddNbKmsToPoint(boxSpatialCoordinates.Min, -nbKmToShow);
                 Point maxPointSpatialCoordinates = RalreRel.Helpers.DistanceHelper.AddNbKmsToPoint(boxSpatialCoordinates.Max, nbKmToShow);
@@ -164,7 +164,7 @@ namespace RalreRel.Views
                 features.Add(feature);
 
                 int index = 1;
-                double coveredPercentageOfCurrentSectionLength = 0;
+                double distancePastLastMarker = 0;
                 int kilometerCounter = 0;
                 while (index < PathOnMap.Vertices.Count)
                 {
@@ -176,10 +176,10 @@ namespace RalreRel.Views
                     // kilometre for "metre" or any other value.
                     switch (RalreRel.Helpers.LocalisationHelper.GetMetricSystemToUse())
                     {
-                        case "metre":
+                        case RalreRel.Helpers.LocalisationHelper.MetreUnit:
                             segLength = segLengthInKm;
                             break;
-                        case "mile":
+                        case RalreRel.Helpers.LocalisationHelper.MileUnit:
                             segLength = RalreRel.Helpers.LocalisationHelper.ConvertKmToMiles(segLengthInKm);
                             break;
                         default:
@@ -187,18 +187,18 @@ namespace RalreRel.Views
                             break;
                     }
                     double distToOriginOfSection = 0;
-                    // Despite its name, this carries how far past the last marker the route has
+                    // This carries how far past the last marker the route has
                     // already run, as a fraction of one unit, into the next segment. Example in
                     // km: a 0.4 km segment leaves it at 0.4. A following 1.5 km segment needs 0.6
                     // more, so marker 1 goes at ratio 0.6/1.5 = 0.4 along it, and 0.9 carries on.
-                    while (coveredPercentageOfCurrentSectionLength < 1)
+                    while (distancePastLastMarker < 1)
                     {
-                        double distToKmNow = 1.0 - coveredPercentageOfCurrentSectionLength;
+                        double distToKmNow = 1.0 - distancePastLastMarker;
                         // The next marker lies beyond this segment, so the segment's whole length
                         // is added to the carry and the loop moves to the next segment.
                         if (distToKmNow > segLength)
                         {
-                            coveredPercentageOfCurrentSectionLength = coveredPercentageOfCurrentSectionLength + segLength;
+                            distancePastLastMarker = distancePastLastMarker + segLength;
                             break;
                         }
                         else
@@ -227,11 +227,11 @@ namespace RalreRel.Views
                             // this same segment.
                             if (restOfSectionToCover < 1)
                             {
-                                coveredPercentageOfCurrentSectionLength = restOfSectionToCover;
+                                distancePastLastMarker = restOfSectionToCover;
                                 break;
                             }
                             else
-                                coveredPercentageOfCurrentSectionLength = 0;
+                                distancePastLastMarker = 0;
                         }
                     }
                     index++;

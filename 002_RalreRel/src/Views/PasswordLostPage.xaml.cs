@@ -104,7 +104,7 @@ namespace RalreRel.Views
                     EntryEmail.Text != null && EntryPasswordCode.Text != null && EntryNewPassword.Text != null
                     && EmailValidator.IsEmailSyntaxValid(EntryEmail.Text)
                     && EntryPasswordCode.Text.Length > 5
-                    && EntryNewPassword.Text.Length >= 6;
+                    && EntryNewPassword.Text.Length >= LoginPage.MinPasswordLength;
         }
 
         void EntryEmail_TextChanged(object parSender, TextChangedEventArgs parArgs)

@@ -141,7 +141,7 @@ namespace RalreRel.Views
             // Without a competition id there is nothing to open, so no message is sent.
             if (ViewModel.CompetId.Length > 0)
             {
-                MessagingCenter.Send<IGenericMessageSender, string>(this, "ShowCompetDetails", ViewModel.CompetId);
+                MessagingCenter.Send<IGenericMessageSender, string>(this, MessagingSystemConstants.MessageShowCompetDetail, ViewModel.CompetId);
             }
         }
 

@@ -41,21 +41,21 @@ namespace RalreRel.Views
             // Fills the base list that the loop below turns into fields, so it must run before
             // that loop.
             SportGenericPropertiesHelper.GenerateDefaultParamsFromProperties(parSportConfiguration.compet_trial_description_params, out AllowedSportParamsForEditMode);
-            var resultLabel = new LabelSportParameter(Sport.sport_name_translated);
+            var sportNameLabel = new LabelSportParameter(Sport.sport_name_translated);
 
-            var param1 = new OneSportParamTextView(Localisation.SportParameterName, resultLabel);
+            var sportNameView = new OneSportParamTextView(Localisation.SportParameterName, sportNameLabel);
 
-            AddSportParamView(param1);
+            AddSportParamView(sportNameView);
 
             TrialNameParameter = new EntrySportParameter(SectionId, string.Empty, string.Empty, false);
-            var param2 = new OneSportParamTextView(Localisation.TrialNameParam, TrialNameParameter);
+            var trialNameView = new OneSportParamTextView(Localisation.TrialNameParam, TrialNameParameter);
 
-            AddSportParamView(param2);
+            AddSportParamView(trialNameView);
 
             StartDateParameter = new DateAndHourParameter(SectionId, string.Empty, parStartHour, DateAndHourTimeConstraint.FutureDate);
-            var param3 = new OneSportParamTextView(Localisation.SessionDate, StartDateParameter);
+            var startDateView = new OneSportParamTextView(Localisation.SessionDate, StartDateParameter);
 
-            AddSportParamView(param3);
+            AddSportParamView(startDateView);
 
 
             foreach (var onePropertyFld in AllowedSportParamsForEditMode)
@@ -73,24 +73,24 @@ namespace RalreRel.Views
         {
             TrialToEdit = parTrial;
             Sport = parTrial.trial_sport_configuration;
-            var resultLabel = new LabelSportParameter(Sport.sport_name_translated);
+            var sportNameLabel = new LabelSportParameter(Sport.sport_name_translated);
 
-            var param1 = new OneSportParamTextView(Localisation.SportParameterName, resultLabel);
+            var sportNameView = new OneSportParamTextView(Localisation.SportParameterName, sportNameLabel);
 
-            AddSportParamView(param1);
+            AddSportParamView(sportNameView);
 
             TrialNameParameter = new EntrySportParameter(SectionId, string.Empty, parTrial.trial_name, false);
-            var param2 = new OneSportParamTextView(Localisation.TrialNameParam, TrialNameParameter);
+            var trialNameView = new OneSportParamTextView(Localisation.TrialNameParam, TrialNameParameter);
 
-            AddSportParamView(param2);
+            AddSportParamView(trialNameView);
 
             // A missing start hour falls back to now, so an edited trial with no stored hour opens
             // on the current time rather than a fixed date. The stored hour is in UTC, the field
             // shows and gives back local time.
             StartDateParameter = new DateAndHourParameter(SectionId, string.Empty, parTrial.trial_start_hour?.ToLocalTime() ?? DateTime.Now, DateAndHourTimeConstraint.FutureDate);
-            var param3 = new OneSportParamTextView(Localisation.SessionDate, StartDateParameter);
+            var startDateView = new OneSportParamTextView(Localisation.SessionDate, StartDateParameter);
 
-            AddSportParamView(param3);
+            AddSportParamView(startDateView);
 
             // predefined parameters to add
             List<ISportParameter> AllParams;

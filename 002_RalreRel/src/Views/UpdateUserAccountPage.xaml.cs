@@ -64,7 +64,7 @@ namespace RalreRel.Views
 		{
 			// Only the nickname is validated; changing the gender alone never enables or disables
 			// the button.
-			ButtonUpdate.IsEnabled = CanEnableCreateAccountButton();
+			ButtonUpdate.IsEnabled = CanEnableUpdateAccountButton();
 		}
 
 		private bool IsNicknameValid()
@@ -74,7 +74,7 @@ namespace RalreRel.Views
 			return EntryNickName.Text != null && AccountPropertiesValidation.IsNicknameValid(EntryNickName.Text);
 		}
 
-		private bool CanEnableCreateAccountButton()
+		private bool CanEnableUpdateAccountButton()
 		{
 			return IsNicknameValid();
 		}

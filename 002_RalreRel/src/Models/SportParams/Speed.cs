@@ -99,7 +99,7 @@ namespace RalreRel.Models.SportParams
         {
             // Only a change in distance or duration triggers a recompute; the keys must equal
             // those parameters' names.
-            if (parSportParameterUpdated == "Distance" || parSportParameterUpdated == "Duration")
+            if (parSportParameterUpdated == Distance.ParameterName || parSportParameterUpdated == Duration.ParameterName)
             {
                 OneSportParamTextView sportParamView = parView as OneSportParamTextView;
 
@@ -107,11 +107,11 @@ namespace RalreRel.Models.SportParams
                 {
                     string distanceInKmString = String.Empty;
                     string durationInMsString = String.Empty;
-                    bool hasParamToUpdateLocationRefIFN = parAllSportPropertiesValues.TryGetValue("Distance", out distanceInKmString);
-                    hasParamToUpdateLocationRefIFN = hasParamToUpdateLocationRefIFN && parAllSportPropertiesValues.TryGetValue("Duration", out durationInMsString);
+                    bool hasDistanceAndDuration = parAllSportPropertiesValues.TryGetValue(Distance.ParameterName, out distanceInKmString);
+                    hasDistanceAndDuration = hasDistanceAndDuration && parAllSportPropertiesValues.TryGetValue(Duration.ParameterName, out durationInMsString);
                     // Both values must be present and non-empty; otherwise the speed view is left
                     // untouched.
-                    if (hasParamToUpdateLocationRefIFN && distanceInKmString.Length > 0 && durationInMsString.Length > 0)
+                    if (hasDistanceAndDuration && distanceInKmString.Length > 0 && durationInMsString.Length > 0)
                     {
                         float distanceInKm = float.Parse(distanceInKmString, CultureInfo.InvariantCulture);
                         // Duration is stored in milliseconds as an integer, parsed with the

@@ -13,7 +13,7 @@ namespace RalreRel.Views.SportParams
         /// </summary>
         private bool FloatAllowed;
 
-        public NumericalEntrySportParameter() : base(-1, String.Empty, String.Empty, false)
+        public NumericalEntrySportParameter() : base(Views.SessionSectionId.InvalidSectionId, String.Empty, String.Empty, false)
         {
             InitializeComponent();
 

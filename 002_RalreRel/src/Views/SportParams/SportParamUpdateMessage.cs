@@ -7,7 +7,7 @@ namespace RalreRel.Views.SportParams {
         /// section receive it.
         /// </summary>
         public static string GetMessageNameForSessionSectionId(int parSessionSectionId) {
-			if (parSessionSectionId == -1) {
+			if (parSessionSectionId == SessionSectionId.InvalidSectionId) {
 				return string.Empty;
 			}
 
@@ -15,9 +15,9 @@ namespace RalreRel.Views.SportParams {
 		}
 
 		public static void SendMessageFromSessionSectionIdIFN(IViewSportParameter parView) {
-			// A section id of -1 or an empty parameter name means the view is not tied to a
+			// An invalid section id or an empty parameter name means the view is not tied to a
 			// section, so nothing is sent.
-			if (parView.SessionSectionId != -1 && parView.SportParameterName.Length != 0) {
+			if (parView.SessionSectionId != SessionSectionId.InvalidSectionId && parView.SportParameterName.Length != 0) {
 				MessagingCenter.Send<IViewSportParameter>(parView, GetMessageNameForSessionSectionId(parView.SessionSectionId));
 			}
 		}
