@@ -5,14 +5,14 @@ namespace RalreRel.Helpers
         /// <summary>
         /// Ascending XP thresholds: index i holds the XP needed to reach level i+1.
         /// </summary>
-        private static readonly int[] LevelFromXp = new[] { 60, 150, 270, 420, 600, 810, 1050, 1320, 1680, 2100, 3000 };
+        private static readonly int[] XpNeededForLevel = new[] { 60, 150, 270, 420, 600, 810, 1050, 1320, 1680, 2100, 3000 };
         private const int MaxUserLevel = 11;
 
         public static int GetLevelForXp(int parXp)
         {
             int index = 0;
             
-            foreach(int xpForLevel in LevelFromXp)
+            foreach(int xpForLevel in XpNeededForLevel)
             {
                 // The level is the count of thresholds reached. For example, 150 XP gives level 2
                 // and 3000 or more gives 11.
@@ -37,7 +37,7 @@ namespace RalreRel.Helpers
                 return -1;
             }
 
-            return LevelFromXp[currentLevel] - parXp;
+            return XpNeededForLevel[currentLevel] - parXp;
         }
     }
 }

@@ -29,8 +29,8 @@ namespace RalreRel.ViewModels.SportParams {
                 }
             }
 
-            foreach (KeyValuePair<string, string> km in symbol_name_map) {
-                CurrencyItems.Add(new ChooseCurrencyItemViewModel(km.Value, km.Key));
+            foreach (KeyValuePair<string, string> nameAndSymbol in symbol_name_map) {
+                CurrencyItems.Add(new ChooseCurrencyItemViewModel(nameAndSymbol.Value, nameAndSymbol.Key));
             }
         }
 
